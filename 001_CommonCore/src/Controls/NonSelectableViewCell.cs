@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Common.Core.Controls
+{
+    public class NonSelectableViewCell : ViewCell
+    {
+        public NonSelectableViewCell()
+        {
+        }
+    }
+}
