@@ -1,0 +1,7 @@
+// Stands in for SuaveControls.FloatingActionButton: a plain Xamarin.Forms Button.
+namespace SuaveControls.Views
+{
+	public class FloatingActionButton : Xamarin.Forms.Button
+	{
+	}
+}
