@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using Common.Core.Helpers;
-using FrazzApps.Xamarin.AnalyticsConnector;
 using Newtonsoft.Json;
 using System;
 using System.Net.Http;
