@@ -10,7 +10,7 @@ namespace Acr.UserDialogs
 {
 	public static class UserDialogs
 	{
-		public static IUserDialogs Instance { get; set; } = new UserDialogsImplementation();
+		public static IUserDialogs Instance { get; } = new UserDialogsImplementation();
 
 		/// <summary>Raised with each toast, error and progress text.</summary>
 		public static event Action<string> Shown;
