@@ -11,7 +11,7 @@ namespace Common.Core
         /// construction.
         /// </summary>
         public HashSet<string> ScannedQr { get; set; }
-        public CustomZXingScannerPage(ZXing.Mobile.MobileBarcodeScanningOptions options = null, View customOverlay = null) : base(options, customOverlay)
+        public CustomZXingScannerPage(ZXing.Mobile.MobileBarcodeScanningOptions options = null, Xamarin.Forms.View customOverlay = null) : base(options, customOverlay)
         {
             ScannedQr = new HashSet<string>();
         }

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Common.Core.Controls;
 using Common.Core.Helpers;
-using Common.Core.Pages;
 using Common.Core.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

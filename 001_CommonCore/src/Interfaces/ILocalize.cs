@@ -1,0 +1,7 @@
+namespace Common.Core.Interfaces
+{
+    public interface ILocalize
+    {
+        void SetLocale(string culture);
+    }
+}

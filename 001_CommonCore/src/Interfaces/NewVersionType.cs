@@ -1,0 +1,8 @@
+namespace Common.Core.Interfaces
+{
+    public enum NewVersionType
+    {
+        Store,
+        Download
+    }
+}

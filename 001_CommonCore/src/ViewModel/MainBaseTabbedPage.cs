@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Common.Core.ViewModel
+{
+	public class MainBaseTabbedPage : TabbedPage
+	{
+	}
+}
