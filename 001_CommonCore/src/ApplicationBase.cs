@@ -45,6 +45,19 @@ namespace Common.Core
         protected ApplicationBase()
         {
             MainPage = new NavigationPage(new WelcomeStartPage());
+
+            MessagingCenter.Subscribe<ApplicationBase>(this, "UrlEdit", app => editUrl(null));
+            MessagingCenter.Subscribe<ApplicationBase, WebServiceURLViewModel>(this, "UrlEdit", (app, url) => editUrl(url));
+            MessagingCenter.Subscribe<ApplicationBase>(this, "AddSecureConnection",
+                app => MainPage.Navigation.PushAsync(new SecureConnectionPage()));
+            MessagingCenter.Subscribe<ApplicationBase, WebServiceURLViewModel>(this, "EditSecureConnection",
+                (app, url) => MainPage.Navigation.PushAsync(new SecureConnectionPage(url)));
+            MessagingCenter.Subscribe<ApplicationBase, Action<string>>(this, "ScanBarcode", (app, callback) => scanBarcode(callback));
+        }
+
+        protected override async void OnStart()
+        {
+            await InitHelper.Init();
         }
 
         /// <summary>
@@ -70,6 +83,52 @@ namespace Common.Core
         public void GotoAuthenticationPage()
         {
             MainPage.Navigation.PushAsync(new AuthenticationPage());
+        }
+
+        /// <summary>
+        /// Asks for a new address (url is null) or a change of the given one.
+        /// </summary>
+        private async void editUrl(WebServiceURLViewModel url)
+        {
+            var text = await MainPage.DisplayPromptAsync(url == null ? Resources.AddUrl : Resources.Edit, Resources.WebServiceUrl,
+                Resources.Save, Resources.Cancel, keyboard: Keyboard.Url, initialValue: url?.WebServiceUrl ?? "");
+            if (string.IsNullOrWhiteSpace(text))
+                return;
+            text = text.Trim();
+            if (!Uri.TryCreate(text, UriKind.Absolute, out var uri))
+            {
+                ShowToast(Resources.WrongUrl);
+                return;
+            }
+
+            if (url == null)
+            {
+                MessagingCenter.Send<ApplicationBase, WebServiceURLViewModel>(this, "UrlAdded",
+                    new WebServiceURLViewModel { Title = uri.Host, WebServiceUrl = text, FullWebServiceUrl = text });
+                return;
+            }
+            if (url.IsCurrent)
+                Settings.Url = text;
+            url.FullWebServiceUrl = text;
+            url.WebServiceUrl = text;
+        }
+
+        /// <summary>
+        /// The scanner's first result goes to the callback and closes the scanner.
+        /// </summary>
+        private void scanBarcode(Action<string> callback)
+        {
+            var scanner = new CustomZXingScannerPage();
+            var scanned = false;
+            scanner.OnScanResult += result => Device.BeginInvokeOnMainThread(async () =>
+            {
+                if (scanned)
+                    return;
+                scanned = true;
+                await MainPage.Navigation.PopAsync();
+                callback(result?.Text);
+            });
+            MainPage.Navigation.PushAsync(scanner);
         }
     }
 }
