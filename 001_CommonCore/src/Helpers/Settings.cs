@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Common.Core.Tools;
+using Common.Core.WebService;
+using Newtonsoft.Json;
+using Plugin.Settings;
+using Plugin.Settings.Abstractions;
+using WebServiceURLViewModel = Common.Core.ViewModel.UrlSettingsViewModel.WebServiceURLViewModel;
+
+namespace Common.Core.Helpers
+{
+    /// <summary>
+    /// The app's settings, kept through Plugin.Settings so that they last between starts.
+    /// </summary>
+    public static class Settings
+    {
+        private static ISettings AppSettings => CrossSettings.Current;
+
+        private static string get(string key, string defaultValue = null) => AppSettings.GetValueOrDefault(key, defaultValue);
+        private static bool get(string key, bool defaultValue) => AppSettings.GetValueOrDefault(key, defaultValue);
+        private static void set(string key, string value) => AppSettings.AddOrUpdateValue(key, value);
+        private static void set(string key, bool value) => AppSettings.AddOrUpdateValue(key, value);
+
+        /// <summary>
+        /// The service address; until one is chosen, the application's default.
+        /// </summary>
+        public static string Url
+        {
+            get { return get(nameof(Url), ApplicationBase.Current?.DefaultUrl); }
+            set { set(nameof(Url), value); }
+        }
+
+        /// <summary>
+        /// The saved connections, kept as JSON of the fields that describe them.
+        /// </summary>
+        public static ObservableCollectionFast<WebServiceURLViewModel> Urls
+        {
+            get
+            {
+                var json = get(nameof(Urls));
+                return string.IsNullOrEmpty(json) ? null : new ObservableCollectionFast<WebServiceURLViewModel>(JsonConvert.DeserializeObject<List<WebServiceURLViewModel>>(json));
+            }
+            set
+            {
+                set(nameof(Urls), value == null ? null : JsonConvert.SerializeObject(value.Select(u => new
+                {
+                    u.Title, u.WebServiceUrl, u.FullWebServiceUrl, u.IsSecure, u.GatewayAddress, u.GatewayPort,
+                    u.LocalPort, u.CertificationCenter, u.FileKeyName, u.UseHardwareKey, u.HardwareKey
+                })));
+            }
+        }
+
+        public static bool CheckNetworkStatus
+        {
+            get { return get(nameof(CheckNetworkStatus), true); }
+            set { set(nameof(CheckNetworkStatus), value); }
+        }
+
+        public static bool ReScan
+        {
+            get { return get(nameof(ReScan), true); }
+            set { set(nameof(ReScan), value); }
+        }
+
+        public static bool RememberMe
+        {
+            get { return get(nameof(RememberMe), false); }
+            set { set(nameof(RememberMe), value); }
+        }
+
+        public static string UserLogin
+        {
+            get { return get(nameof(UserLogin), string.Empty); }
+            set { set(nameof(UserLogin), value); }
+        }
+
+        public static string UserId
+        {
+            get { return get(nameof(UserId), string.Empty); }
+            set { set(nameof(UserId), value); }
+        }
+
+        /// <summary>
+        /// The session ticket; signed in while it is set.
+        /// </summary>
+        public static string Ticket
+        {
+            get { return get(nameof(Ticket), string.Empty); }
+            set { set(nameof(Ticket), value); }
+        }
+
+        public static bool IsAutenticated => !string.IsNullOrEmpty(Ticket);
+
+        /// <summary>
+        /// The server the saved accounts and keys belong to.
+        /// </summary>
+        public static string ServerId => Url;
+
+        public static string Culture
+        {
+            get { return get(nameof(Culture), string.IsNullOrEmpty(CultureInfo.CurrentUICulture.Name) ? "en-US" : CultureInfo.CurrentUICulture.Name); }
+            set { set(nameof(Culture), value); }
+        }
+
+        public static bool IsLoggingEnabled
+        {
+            get { return get(nameof(IsLoggingEnabled), false); }
+            set { set(nameof(IsLoggingEnabled), value); }
+        }
+
+        /// <summary>
+        /// True when the current address is a saved secure connection.
+        /// </summary>
+        public static bool IsSecureConnection => FindSecureConnection(Urls, Url) != null;
+
+        internal static WebServiceURLViewModel FindSecureConnection(IEnumerable<WebServiceURLViewModel> urls, string url) =>
+            urls?.FirstOrDefault(u => u.IsSecure && (u.FullWebServiceUrl == url || u.WebServiceUrl == url));
+
+        /// <summary>
+        /// The saved accounts, one per login and server, their passwords encrypted.
+        /// </summary>
+        public static class Utility
+        {
+            private const string _accountsKey = "Accounts";
+
+            private static List<Account> load() => JsonConvert.DeserializeObject<List<Account>>(get(_accountsKey, "[]"));
+
+            private static void store(List<Account> accounts) => set(_accountsKey, JsonConvert.SerializeObject(accounts));
+
+            private static bool isFor(Account account, string login, string serverId) =>
+                string.Equals(account.Login, login, StringComparison.OrdinalIgnoreCase) && account.ServerUrl == serverId;
+
+            private static string cryptKey(Account account) => account.Login.ToUpperInvariant() + account.ServerUrl;
+
+            public static void Delete(string login, string serverId)
+            {
+                var accounts = load();
+                accounts.RemoveAll(a => isFor(a, login, serverId));
+                store(accounts);
+            }
+
+            public static void Save(Account account)
+            {
+                var accounts = load();
+                accounts.RemoveAll(a => isFor(a, account.Login, account.ServerUrl));
+                accounts.Add(new Account { Login = account.Login, ServerUrl = account.ServerUrl, Type = account.Type, Password = Crypt.Encrypt(account.Password ?? string.Empty, cryptKey(account)) });
+                store(accounts);
+            }
+
+            /// <summary>
+            /// The account saved last for the server, its password decrypted; null when none.
+            /// </summary>
+            public static Account FindAccountForService(string url)
+            {
+                var account = load().LastOrDefault(a => a.ServerUrl == url);
+                if (account != null)
+                    account.Password = Crypt.Decrypt(account.Password, cryptKey(account));
+                return account;
+            }
+        }
+    }
+}
