@@ -48,6 +48,12 @@ namespace Android.OS
 
 		public override SynchronizationContext CreateCopy() => this;
 
+		int _operations;
+		/// <summary>Async void methods begun on this thread that have not ended (awaiting the network, say).</summary>
+		public int PendingOperations => _operations;
+		public override void OperationStarted() => Interlocked.Increment(ref _operations);
+		public override void OperationCompleted() => Interlocked.Decrement(ref _operations);
+
 		public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state));
 
 		public override void Send(SendOrPostCallback d, object state)
@@ -134,6 +140,7 @@ namespace Android.OS
 				}
 				if (next == null)
 					continue;
+				LastActivity = DateTime.UtcNow;
 				try
 				{
 					next();
