@@ -5,7 +5,7 @@ using Common.Core.Helpers;
 using Common.Core.View;
 using Common.Core.ViewModel;
 using Xamarin.Forms;
-using Resources = Common.Core.Properties.Resources;
+using Strings = Common.Core.Properties.Resources;
 
 namespace ForumReg.Droid
 {
@@ -25,9 +25,9 @@ namespace ForumReg.Droid
 					Padding = 16,
 					Children =
 					{
-						menuButton(Resources.ChangePassword, () => NavigateToPage(new ChangePasswordPage())),
-						menuButton(Resources.LogUpload, () => { IsPresented = false; LogHelper.UploadLogActions(); }),
-						menuButton(Resources.Exit, signOut),
+						menuButton(Strings.ChangePassword, () => NavigateToPage(new ChangePasswordPage())),
+						menuButton(Strings.LogUpload, () => { IsPresented = false; LogHelper.UploadLogActions(); }),
+						menuButton(Strings.Exit, signOut),
 					}
 				}
 			};
@@ -36,7 +36,7 @@ namespace ForumReg.Droid
 				Title = app.AppName,
 				Content = new Label
 				{
-					Text = $"{Resources.Welcome}, {Settings.UserLogin}",
+					Text = $"{Strings.Welcome}, {Settings.UserLogin}",
 					FontSize = 20,
 					HorizontalTextAlignment = TextAlignment.Center,
 					VerticalOptions = LayoutOptions.CenterAndExpand
@@ -57,7 +57,7 @@ namespace ForumReg.Droid
 		/// </summary>
 		private async void signOut()
 		{
-			if (!await UserDialogs.Instance.ConfirmAsync(Resources.ExitSure, Resources.Exit, Resources.Yes, Resources.No))
+			if (!await UserDialogs.Instance.ConfirmAsync(Strings.ExitSure, Strings.Exit, Strings.Yes, Strings.No))
 				return;
 			Settings.Utility.Delete(Settings.UserLogin, Settings.ServerId);
 			Settings.Ticket = null;

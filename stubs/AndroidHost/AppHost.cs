@@ -118,7 +118,7 @@ namespace AndroidHost
 			var dialog = platform.Dialogs.LastOrDefault();
 			if (dialog != null)
 			{
-				Add($"-- {dialog.Kind}: {dialog.Title} {dialog.Message}".TrimEnd());
+				Add($"-- {dialog.Kind}: " + string.Join(" ", new[] { dialog.Title, dialog.Message }.Where(s => !string.IsNullOrEmpty(s))));
 				Add(dialog.Kind == "prompt"
 					? "   answer with: answer <text>  (answer alone cancels)"
 					: "   answer: " + string.Join(" | ", dialog.Buttons.Select((b, i) => $"{i + 1} {b}")));

@@ -24,14 +24,18 @@ namespace AndroidHost
 				if (screen != shown)
 					Console.Write(Environment.NewLine + (shown = screen) + Environment.NewLine + "> ");
 			};
+			// Each line waits until the screen it answers has been printed.
+			void waitForScreen()
+			{
+				while (!host.IsSettled || printed < host.Looper.LastActivity)
+					Thread.Sleep(20);
+			}
 			new Thread(() =>
 			{
 				string line;
 				while ((line = Console.ReadLine()) != null)
 				{
-					// The screen that the line answers is printed first.
-					while (!host.IsSettled || printed < host.Looper.LastActivity)
-						Thread.Sleep(20);
+					waitForScreen();
 					var command = line;
 					host.Looper.Send(_ =>
 					{
@@ -40,8 +44,7 @@ namespace AndroidHost
 							Console.WriteLine(error);
 					}, null);
 				}
-				while (!host.IsSettled)
-					Thread.Sleep(50);
+				waitForScreen();
 				host.Looper.Send(_ => host.Do("quit"), null);
 			}) { IsBackground = true }.Start();
 			host.Looper.Loop();
