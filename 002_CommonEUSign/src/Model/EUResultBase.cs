@@ -38,7 +38,7 @@ namespace Common.EUSign.Model
 				case EUError.ReadKeyError:
 					// A key read failure adds a hint that the password may be wrong.
 					return $"{Resources.ReadingKeyError}. {Resources.PossiblyPasswordIsIncorrect}";
-				case EUError.SecureConnectError:
+				case EUError.CantStartSCClient:
 				default:
 					return Resources.EdsUsingError;
 			}
