@@ -69,7 +69,7 @@ namespace SignatureLibrary
 					return new SignatureResult(read.Error);
 			}
 			if (_certificate == null)
-				return new SignatureResult(EUError.SignError);
+				return new SignatureResult(Common.EUSign.Properties.Resources.NeedSpecifyPrivateKeyInSettings);
 
 			try
 			{

@@ -16,7 +16,7 @@ namespace Common.Core.View
 		public SecureConnectionPage ()
 		{
 			InitializeComponent();
-			Title = Resources.SecureConnection;
+			Title = Properties.Resources.SecureConnection;
 			if (Device.RuntimePlatform == Device.Android)
 			{
 				// Hardware key change notifications are handled only on Android.
@@ -50,7 +50,7 @@ namespace Common.Core.View
 			else
 			{
 				ViewModel.Key = null;
-				ViewModel.KeyName = Resources.Key + " " + Resources.NotSpecifiedLower;
+				ViewModel.KeyName = Properties.Resources.Key + " " + Properties.Resources.NotSpecifiedLower;
 			}
 		}
 
@@ -92,10 +92,10 @@ namespace Common.Core.View
 
 		async void setHardwareKey()
 		{
-			var keys = await SignatureManager.GetHardwareKeys().ExecuteWithLoading(Resources.ReadingHardwareKeys);
+			var keys = await SignatureManager.GetHardwareKeys().ExecuteWithLoading(Properties.Resources.ReadingHardwareKeys);
 			if (keys == null || keys.Count == 0)
 			{
-				ViewModel.KeyName = Resources.Key + " " + Resources.NotSpecifiedLower;
+				ViewModel.KeyName = Properties.Resources.Key + " " + Properties.Resources.NotSpecifiedLower;
 				return;
 			}
 			// Only the first hardware key found is used.

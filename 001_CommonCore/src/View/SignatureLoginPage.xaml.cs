@@ -25,7 +25,7 @@ namespace Common.Core.View
         public SignatureLoginPage()
         {
             InitializeComponent();
-            Title = $"{Resources.SignInBy} {Resources.DS}";
+            Title = $"{Properties.Resources.SignInBy} {Properties.Resources.DS}";
             
             if (Device.RuntimePlatform == Device.Android)
             {
@@ -59,7 +59,7 @@ namespace Common.Core.View
             else
             {
                 ViewModel.Key = null;
-                ViewModel.KeyName = Resources.Key + " " + Resources.NotSpecifiedLower;
+                ViewModel.KeyName = Properties.Resources.Key + " " + Properties.Resources.NotSpecifiedLower;
             }
         }
 
@@ -114,11 +114,11 @@ namespace Common.Core.View
         private async void setHardwareKey()
         {
             var hardwareKeys =
-                await SignatureManager.GetHardwareKeys().ExecuteWithLoading(Resources.ReadingHardwareKeys);
+                await SignatureManager.GetHardwareKeys().ExecuteWithLoading(Properties.Resources.ReadingHardwareKeys);
             // Null or empty results only reset the label; a previously set Key is kept.
             if (hardwareKeys == null || hardwareKeys.Count == 0)
             {
-                ViewModel.KeyName = Resources.Key + " " + Resources.NotSpecifiedLower;
+                ViewModel.KeyName = Properties.Resources.Key + " " + Properties.Resources.NotSpecifiedLower;
             }
             else
             {
