@@ -11,21 +11,10 @@ namespace ForumReg.Tests
 	/// </summary>
 	public static class SignatureTestKey
 	{
-		public static string Root
-		{
-			get
-			{
-				var dir = new DirectoryInfo(AppContext.BaseDirectory);
-				while (!File.Exists(Path.Combine(dir.FullName, "ForumReg.sln")))
-					dir = dir.Parent;
-				return dir.FullName;
-			}
-		}
-
 		public static byte[] Make(string password, string commonName = "user")
 		{
-			using (var ca = X509Certificate2.CreateFromPemFile(Path.Combine(Root, "002_CommonEUSign/Assets/eds_certificates/ForumRegTestCA.cer"),
-				Path.Combine(Root, "tests/ForumReg.Tests/SignatureTestCA.key")))
+			using (var ca = X509Certificate2.CreateFromPemFile(Path.Combine(ServerFixture.RepoRoot, "002_CommonEUSign/Assets/eds_certificates/ForumRegTestCA.cer"),
+				Path.Combine(ServerFixture.RepoRoot, "tests/ForumReg.Tests/SignatureTestCA.key")))
 			using (var rsa = RSA.Create(2048))
 			{
 				var request = new CertificateRequest($"CN={commonName}", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);

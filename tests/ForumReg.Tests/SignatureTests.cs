@@ -1,0 +1,219 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using AndroidHost;
+using Common.Core.Helpers;
+using Common.Core.Tools;
+using Common.Core.ViewModel;
+using Common.EUSign;
+using Common.EUSign.Helpers;
+using Common.EUSign.Interfaces;
+using Common.EUSign.Model;
+using Xamarin.Forms;
+using Xunit;
+using R = Common.EUSign.Properties.Resources;
+
+namespace ForumReg.Tests
+{
+	/// <summary>
+	/// SignatureManager's jobs on a key made for the purpose, then the secure connection and the
+	/// signature sign-in from the program's start against the server stand-in.
+	/// </summary>
+	[Collection("App")]
+	public class SignatureTests : IClassFixture<ServerFixture>, IDisposable
+	{
+		private const string Password = "secret1";
+		private readonly ServerFixture _server;
+		private readonly AppHost _host;
+		private readonly string _login = "user" + Guid.NewGuid().ToString("N");
+		private readonly byte[] _key = SignatureTestKey.Make(Password);
+
+		public SignatureTests(ServerFixture server)
+		{
+			_server = server;
+			Settings.Url = server.ServiceUrl;
+			Settings.Ticket = "";
+			Settings.RememberMe = false;
+			Acr.UserDialogs.UserDialogs.Messages.Clear();
+			_host = AppHost.Start();
+			SignatureManager.ResetPrivateKey();
+		}
+
+		public void Dispose() => _host.Dispose();
+
+		private Task<T> start<T>(Func<Task<T>> job)
+		{
+			Task<T> task = null;
+			Device.BeginInvokeOnMainThread(() => task = job());
+			Assert.True(_host.Pump(() => task != null));
+			return task;
+		}
+
+		private T finish<T>(Task<T> task)
+		{
+			Assert.True(_host.Pump(() => task.IsCompleted, 30000), _host.Screen());
+			return task.Result;
+		}
+
+		private T run<T>(Func<Task<T>> job) => finish(start(job));
+
+		private PrivateKey stored(string name) => DependencyService.Get<IEUStorage>().FindKey(name, _login, "server");
+
+		private void enterPassword(string password, bool remember = false)
+		{
+			Assert.True(_host.WaitFor("button OK"), _host.Screen());
+			_host.Type("entry :", password);
+			if (remember)
+				Assert.Null(_host.Do("toggle " + _host.Find("switch")));
+			_host.Tap("button OK");
+		}
+
+		[Fact]
+		public void SavePrivateKey_AsksBeforeReplacingAKeyOfTheSameName()
+		{
+			Assert.True(run(() => SignatureManager.SavePrivateKey("user.p12", _key, null, _login, "server")));
+
+			var again = start(() => SignatureManager.SavePrivateKey("USER.p12", _key, Password, _login, "server"));
+			Assert.True(_host.WaitFor(R.ReplaceQuestion), _host.Screen());
+			_host.Answer(R.No);
+			Assert.False(finish(again));
+			Assert.Equal("", stored("user.p12").Password);
+
+			again = start(() => SignatureManager.SavePrivateKey("USER.p12", _key, Password, _login, "server"));
+			Assert.True(_host.WaitFor(R.ReplaceQuestion));
+			_host.Answer(R.Yes);
+			Assert.True(finish(again));
+			Assert.Equal(new[] { "USER.p12" }, SignatureManager.GetPrivateKeysNames(_login, "server"));
+			Assert.Equal(Password, stored("user.p12").Password);
+		}
+
+		[Fact]
+		public void ReadPrivateKey_AsksThePassword_AWrongOneGivesTheHint_RememberKeepsIt()
+		{
+			run(() => SignatureManager.SavePrivateKey("key", _key, null, _login, "server", false));
+
+			var read = start(() => SignatureManager.ReadPrivateKey("key", _login, "server", null));
+			enterPassword("wrong");
+			var result = finish(read);
+			Assert.False(result.Success);
+			Assert.Equal($"{R.ReadingKeyError}. {R.PossiblyPasswordIsIncorrect}", result.Error);
+			Assert.Equal("", stored("key").Password);
+
+			read = start(() => SignatureManager.ReadPrivateKey("key", _login, "server", null));
+			enterPassword(Password, true);
+			Assert.True(finish(read).Success);
+			Assert.Equal(Password, stored("key").Password);
+		}
+
+		[Fact]
+		public void Sign_WithoutAKey_AsksToSpecifyOne()
+		{
+			EUSettings.UseHardwareKey = false;
+			EUSettings.PrivateKeyName = "absent";
+			Assert.Equal(R.NeedSpecifyPrivateKeyInSettings, run(() => SignatureManager.Sign(new byte[] { 1 }, null, _login, "server")).Error);
+			Assert.Equal(R.NeedSpecifyPrivateKeyInSettings, run(() => SignatureManager.SignOnce(new byte[] { 1 }, null, null, null)).Error);
+		}
+
+		[Fact]
+		public void Sign_WithTheStoredKey_AsksItsPassword()
+		{
+			run(() => SignatureManager.SavePrivateKey("key", _key, null, _login, "server", false));
+			EUSettings.UseHardwareKey = false;
+			EUSettings.PrivateKeyName = "key";
+			var sign = start(() => SignatureManager.Sign(new byte[] { 1, 2 }, null, _login, "server"));
+			enterPassword(Password);
+			var result = finish(sign);
+			Assert.True(result.Success, result.Error);
+			Assert.Equal("user", result.Info.UserSign);
+		}
+
+		[Fact]
+		public void SignOnce_ThenVerify_FailsOnceTheBytesChange()
+		{
+			var data = Encoding.UTF8.GetBytes("Minutes of the forum");
+			var centers = SignatureManager.GetKCCs();
+			var signed = run(() => SignatureManager.SignOnce(data, new PrivateKey { Name = "key", KeyData = _key }, Password, centers[1]));
+			Assert.True(signed.Success, signed.Error);
+			Assert.Equal(centers[0].Names, EUSettings.CertificationCenter.Names);
+
+			var verified = run(() => SignatureManager.Verify(signed.Signature, data));
+			Assert.True(verified.Success, verified.Error);
+			Assert.Equal(("user", "ForumReg Test CA"), (verified.Info.UserSign, verified.Info.KeyCertificationCenter));
+
+			data[0] ^= 1;
+			Assert.Equal(R.VerificationError, run(() => SignatureManager.Verify(signed.Signature, data)).Error);
+		}
+
+		[Fact]
+		public void GetKCCs_TheFirstIsTheDefaultCenter()
+		{
+			Plugin.Settings.CrossSettings.Current.AddOrUpdateValue("KEY_CERTIFICATION_CENTER", "");
+			var centers = SignatureManager.GetKCCs();
+			Assert.Equal(2, centers.Count);
+			Assert.Equal(centers[0].Names, EUSettings.CertificationCenter.Names);
+		}
+
+		private void openSignInPage()
+		{
+			Assert.True(_host.WaitFor("button Login"), _host.Screen());
+			_host.Tap("button Login");
+			Assert.True(_host.WaitFor("tabs:"), _host.Screen());
+		}
+
+		private void chooseKey()
+		{
+			var file = SignatureTestKey.MakeFile(Password);
+			_host.Tap("button Choose");
+			Assert.True(_host.WaitFor("answer with"), _host.Screen());
+			_host.Answer(file);
+			Assert.True(_host.WaitFor(Path.GetFileName(file)), _host.Screen());
+		}
+
+		[Fact]
+		public void SecureConnection_ThroughTheGateway_SignsInWithTheKey()
+		{
+			openSignInPage();
+			Assert.Null(_host.Do("tab 2"));
+			_host.Tap("Add secure connection");
+			Assert.True(_host.WaitFor("button Connect"), _host.Screen());
+			_host.Type("entry Title", "Gateway");
+			_host.Type("entry Secure gateway", "127.0.0.1");
+			_host.Type("entry Port", new Uri(_server.BaseUrl).Port.ToString());
+			_host.Type("entry Web service URL", "http://forum.example/webservice.asmx");
+			chooseKey();
+			_host.Tap("button Connect");
+			enterPassword(Password);
+			try
+			{
+				Assert.True(_host.Pump(() => Settings.IsAutenticated && Settings.IsSecureConnection, 30000), _host.Screen());
+				var connection = Settings.Urls.Single(u => u.IsSecure);
+				Assert.Equal(("Gateway", $"http://127.0.0.1:{connection.LocalPort}/webservice.asmx"), (connection.Title, Settings.Url));
+				Assert.True(SignatureManager.IsSecureClientRunning());
+				SignatureManager.SecurityDisconnect(connection.LocalPort);
+			}
+			finally
+			{
+				Settings.Urls = new ObservableCollectionFast<UrlSettingsViewModel.WebServiceURLViewModel>(Settings.Urls.Where(u => !u.IsSecure));
+				Settings.Url = _server.ServiceUrl;
+			}
+		}
+
+		[Fact]
+		public void SignatureLogin_AWrongPasswordIsRefused_TheRightOneSignsIn()
+		{
+			openSignInPage();
+			_host.Tap("button " + Common.Core.Properties.Resources.DS);
+			Assert.True(_host.WaitFor("button Choose"), _host.Screen());
+			chooseKey();
+			_host.Type("entry Password", "wrong");
+			_host.Tap("button Login");
+			Assert.True(_host.Pump(() => Acr.UserDialogs.UserDialogs.Messages.Contains($"{R.ReadingKeyError}. {R.PossiblyPasswordIsIncorrect}")), _host.Screen());
+
+			_host.Type("entry Password", Password);
+			Assert.Null(_host.Do("enter " + _host.Find("entry Password")));
+			Assert.True(_host.Pump(() => Settings.IsAutenticated && Settings.UserLogin == "user", 30000), _host.Screen());
+		}
+	}
+}
