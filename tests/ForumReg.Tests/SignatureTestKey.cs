@@ -11,13 +11,13 @@ namespace ForumReg.Tests
 	/// </summary>
 	public static class SignatureTestKey
 	{
-		public static byte[] Make(string password, string commonName = "user")
+		public static byte[] Make(string password)
 		{
 			using (var ca = X509Certificate2.CreateFromPemFile(Path.Combine(ServerFixture.RepoRoot, "002_CommonEUSign/Assets/eds_certificates/ForumRegTestCA.cer"),
 				Path.Combine(ServerFixture.RepoRoot, "tests/ForumReg.Tests/SignatureTestCA.key")))
 			using (var rsa = RSA.Create(2048))
 			{
-				var request = new CertificateRequest($"CN={commonName}", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+				var request = new CertificateRequest("CN=user", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
 				var serial = new byte[8];
 				RandomNumberGenerator.Fill(serial);
 				using (var certificate = request.Create(ca, DateTimeOffset.Now, DateTimeOffset.Now.AddYears(1), serial).CopyWithPrivateKey(rsa))
