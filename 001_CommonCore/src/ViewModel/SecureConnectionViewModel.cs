@@ -40,7 +40,7 @@ namespace Common.Core.ViewModel
 
 		public List<string> KCCsNames => KCCs.Select(k => k.Names.FirstOrDefault()).ToList();
 
-		public KCC CertificationCenter { get; set; } = EUSettings.CertificationCenter;
+		public KCC CertificationCenter { get; set; } = EUSign.Helpers.EUSettings.CertificationCenter;
 
 		public GridLength HardwareKeyHeight => Device.RuntimePlatform == Device.Android ? GridLength.Auto : new GridLength(0);
 
