@@ -57,7 +57,7 @@ namespace Common.Core.Repository
 
         #region private
 
-        private const string LOGINALTERNATIVE  = "LOGINALTERNATIVE ";
+        private const string LOGINALTERNATIVE  = "LOGINALTERNATIVE";
 
         /// <summary>
         /// Method names passed to WebServiceHelper.Execute must match the server's names character

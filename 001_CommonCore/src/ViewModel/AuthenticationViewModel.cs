@@ -11,6 +11,7 @@ using Plugin.SimpleLogger;
 using Xamarin.Auth;
 using Xamarin.Auth.Presenters;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 
 namespace Common.Core.ViewModel
 {

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Common.Core.Properties;
+using Common.Core.Repository;
+using Common.Core.View;
+using Common.Core.WebService;
+using Xamarin.Forms;
+
+namespace Common.Core.Helpers
+{
+    /// <summary>
+    /// Signs in at the server and keeps the session in Settings.
+    /// </summary>
+    public static class LoginHelper
+    {
+        /// <summary>
+        /// Signs in with the account saved for Settings.Url; null when none is saved.
+        /// </summary>
+        public static async Task<LoginInfo> TryLoginFromCurrentSessionOrSecureStorage()
+        {
+            Account account = Settings.Utility.FindAccountForService(Settings.Url);
+            if (account == null)
+                return null;
+
+            LoginInfo result = await Login(account.Login, account.Password, true, Settings.Url);
+            if (result != null)
+                result.MemoryPassword = new PasswordCredential { Login = account.Login, Password = account.Password };
+            return result;
+        }
+
+        public static async Task<LoginInfo> Login(string login, string password, bool remember, string url)
+        {
+            LoginInfo result = await WebServiceHelper.Execute<LoginInfo>(LOGIN, new { LOGIN = login, PASSWORD = password },
+                new ExecuteParameters { IsAnonymous = true, CustomUrl = url });
+            if (result == null || !result.Success)
+                return result;
+
+            SetSession(result.Ticket, login, url);
+            Settings.Utility.Delete(login, url);
+            if (remember)
+                Settings.Utility.Save(new Account { Login = login, Password = password, ServerUrl = url });
+
+            if (result.NeedChangePassword || result.TempPasswordRequired)
+                gotoChangePassword(result.TempPasswordMessage);
+            return result;
+        }
+
+        /// <summary>
+        /// Signs in by a QR code, an OAuth token or a signature; on success opens the main page.
+        /// </summary>
+        public static async Task LoginAlternative(string id, int authType)
+        {
+            Dictionary<string, object> result = await AltLoginRepository.LoginAlternative(id, authType);
+            if (result == null)
+                return;
+
+            if (!IsSuccess(result))
+            {
+                ApplicationBase.Current.ShowToast(GetString(result, "MESSAGE") ?? Resources.CannotLogin);
+                return;
+            }
+
+            SetSession(GetString(result, "TICKET"), GetString(result, "LOGIN"), Settings.Url);
+            MessagingCenter.Send(ApplicationBase.Current, "AuthenticationComplete");
+            ApplicationBase.Current.GotoMainPage();
+        }
+
+        internal static bool IsSuccess(Dictionary<string, object> result)
+        {
+            return result.TryGetValue("SUCCESS", out object success) && success is bool b && b;
+        }
+
+        internal static string GetString(Dictionary<string, object> result, string key)
+        {
+            return result.TryGetValue(key, out object value) && value != null ? Convert.ToString(value) : null;
+        }
+
+        internal static void SetSession(string ticket, string login, string url)
+        {
+            Settings.Ticket = ticket;
+            Settings.UserLogin = login;
+            Settings.ServerId = url;
+        }
+
+        /// <summary>
+        /// Queued, so that it lands on the main page that the caller opens after sign-in.
+        /// </summary>
+        private static void gotoChangePassword(string message)
+        {
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                if (!string.IsNullOrEmpty(message))
+                    ApplicationBase.Current.ShowToast(message);
+                await Application.Current.MainPage.Navigation.PushModalAsync(new ChangePasswordPage());
+            });
+        }
+
+        private const string LOGIN = "LOGIN";
+    }
+}
