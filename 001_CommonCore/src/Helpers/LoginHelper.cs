@@ -36,7 +36,7 @@ namespace Common.Core.Helpers
             if (result == null || !result.Success)
                 return result;
 
-            SetSession(result.Ticket, login, url);
+            SetSession(result.Ticket, login, result.Id);
             Settings.Utility.Delete(login, url);
             if (remember)
                 Settings.Utility.Save(new Account { Login = login, Password = password, ServerUrl = url });
@@ -61,7 +61,7 @@ namespace Common.Core.Helpers
                 return;
             }
 
-            SetSession(GetString(result, "TICKET"), GetString(result, "LOGIN"), Settings.Url);
+            SetSession(GetString(result, "TICKET"), GetString(result, "LOGIN"), GetString(result, "USERID"));
             MessagingCenter.Send(ApplicationBase.Current, "AuthenticationComplete");
             ApplicationBase.Current.GotoMainPage();
         }
@@ -76,11 +76,14 @@ namespace Common.Core.Helpers
             return result.TryGetValue(key, out object value) && value != null ? Convert.ToString(value) : null;
         }
 
-        internal static void SetSession(string ticket, string login, string url)
+        /// <summary>
+        /// Signed in while the ticket is set; the server id follows Settings.Url.
+        /// </summary>
+        internal static void SetSession(string ticket, string login, string userId)
         {
             Settings.Ticket = ticket;
             Settings.UserLogin = login;
-            Settings.ServerId = url;
+            Settings.UserId = userId;
         }
 
         /// <summary>

@@ -127,7 +127,7 @@ namespace Common.Core.ViewModel
 				return;
 			}
 
-			LoginHelper.SetSession(LoginHelper.GetString(result, "TICKET"), LoginHelper.GetString(result, "LOGIN"), Settings.Url);
+			LoginHelper.SetSession(LoginHelper.GetString(result, "TICKET"), LoginHelper.GetString(result, "LOGIN"), LoginHelper.GetString(result, "USERID"));
 			MessagingCenter.Send(ApplicationBase.Current, "AuthenticatedByTempPass");
 		}
 	}
