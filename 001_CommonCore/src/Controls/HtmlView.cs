@@ -7,7 +7,7 @@ namespace Common.Core.Controls
     /// <summary>
     /// Holds HTML text and styling values. Nothing in this class renders them.
     /// </summary>
-    public class HtmlView : View
+    public class HtmlView : Xamarin.Forms.View
     {
         public string Text
         {

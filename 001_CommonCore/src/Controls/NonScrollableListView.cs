@@ -67,7 +67,7 @@ namespace Common.Core.Controls
         /// Keyed by item so a removal finds its view. Items must be non-null and distinct, because
         /// Dictionary.Add throws on a null or duplicate key.
         /// </summary>
-        private readonly Dictionary<object, View> _views = new Dictionary<object, View>();
+        private readonly Dictionary<object, Xamarin.Forms.View> _views = new Dictionary<object, Xamarin.Forms.View>();
 
         public NonScrollableListView()
         {
@@ -137,7 +137,7 @@ namespace Common.Core.Controls
                             var view = listView.createView(item);
                             stack.Children.Insert(index, view);
                             listView._views.Add(item, view);
-                            index += 2;
+                            index++;
                         }
                         break;
                     case NotifyCollectionChangedAction.Remove:
@@ -179,11 +179,11 @@ namespace Common.Core.Controls
         /// Accepts a template that produces a ViewCell, using its View, or a plain View. The view
         /// is bound to the item.
         /// </summary>
-        private View createView(object item)
+        private Xamarin.Forms.View createView(object item)
         {
             var content = ItemTemplate?.CreateContent();
             var cell = content as ViewCell;
-            var view = cell != null ? cell.View : content as View;
+            var view = cell != null ? cell.View : content as Xamarin.Forms.View;
 
             if (view != null)
             {

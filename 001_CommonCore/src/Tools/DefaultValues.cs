@@ -6,9 +6,9 @@ namespace Common.Core.Tools
     {
         private static Thickness? _defaultThickness;
 
-        public static Thickness DefaultThickness => (_defaultThickness ??
+        public static Thickness DefaultThickness => (_defaultThickness ??=
                                                      ((Device.RuntimePlatform == (Device.UWP))
                                                           ? new Thickness()
-                                                          : new Thickness(0, 20, 0, 0))).Value;
+                                                          : new Thickness(0, 20, 0, 0)));
     }
 }

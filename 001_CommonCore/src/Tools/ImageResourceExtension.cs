@@ -15,7 +15,7 @@ namespace Common.Core.Tools
             {
                 return null;
             }
-            return ImageSource.FromResource(Source, null);
+            return ImageSource.FromResource(Source);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Common.Core.View
         {
             InitializeComponent();
 
-            ToolbarItem saveButton = new ToolbarItem { Text = Resources.Done };
+            ToolbarItem saveButton = new ToolbarItem { Text = Properties.Resources.Done };
             if (Device.RuntimePlatform == Device.iOS)
             {
                 saveButton.Priority = -1;
@@ -64,8 +64,8 @@ namespace Common.Core.View
             }
 
             ViewModel.FilteredUsers.Reset(ViewModel.AllUsers);
-            ViewModel.Title = string.IsNullOrEmpty(title) ? Resources.ChooseUser : title;
-            ViewModel.Placeholder = string.IsNullOrEmpty(placeholder) ? Resources.NotSpecifiedM : placeholder;
+            ViewModel.Title = string.IsNullOrEmpty(title) ? Properties.Resources.ChooseUser : title;
+            ViewModel.Placeholder = string.IsNullOrEmpty(placeholder) ? Properties.Resources.NotSpecifiedM : placeholder;
 
             autoComplete.TokenSettings = new TokenSettings{FontSize = 12};
         }

@@ -16,7 +16,7 @@ namespace Common.Core.View
 		public ImageViewerPage(string title, string tempName, string imagePath)
 		{
 			InitializeComponent();
-			var done = new ToolbarItem { Text = Resources.Done };
+			var done = new ToolbarItem { Text = Properties.Resources.Done };
 			// Only iOS gives Done priority -1; other platforms keep the default.
 			if (Device.RuntimePlatform == Device.iOS)
 			{

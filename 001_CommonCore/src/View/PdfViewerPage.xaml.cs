@@ -17,7 +17,7 @@ namespace Common.Core.View
 		public PdfViewerPage(string title, string tempName, string documentPath)
 		{
 			InitializeComponent();
-			var done = new ToolbarItem {Text = Resources.Done};
+			var done = new ToolbarItem {Text = Properties.Resources.Done};
 			if (Device.RuntimePlatform == Device.iOS)
 			{
 				done.Priority = -1;
