@@ -46,7 +46,7 @@ namespace Common.Core.Tools
             string body = RemoveAttachments(html).Replace("\r\n", "\r").Replace("\r", "\r\n");
             // Paragraph ends and br tags become line breaks before the tags are stripped, so the
             // breaks survive.
-            body = Regex.Replace(body, "((</p>\\w*)|(<br[^>]*>\\w*))", "\r\n", RegexOptions.IgnoreCase);
+            body = Regex.Replace(body, "((</p>\\s*)|(<br[^>]*>\\s*))", "\r\n", RegexOptions.IgnoreCase);
             body = _findTags.Replace(body, string.Empty);
             // Entities are decoded only after the tags are removed, so a decoded '<' is never
             // taken for a tag. This runs before the &nbsp; step below, so a tab sequence becomes a
