@@ -6,9 +6,10 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using AndroidHost;
-using Common.Core;
 using Common.Core.Helpers;
+using Xunit;
 
 namespace ForumReg.Tests
 {
@@ -21,7 +22,6 @@ namespace ForumReg.Tests
 	{
 		private readonly Process _process;
 		private readonly List<string> _output = new List<string>();
-		private AppHost _host;
 
 		static ServerFixture()
 		{
@@ -31,8 +31,10 @@ namespace ForumReg.Tests
 
 		public ServerFixture() : this(null) { }
 
-		/// <param name="dataJson">The data file's text; null for the shipped stubs/Server/data.json.</param>
-		public ServerFixture(string dataJson)
+		/// <summary>A server of its own on the given data file's text.</summary>
+		public static ServerFixture WithData(string dataJson) => new ServerFixture(dataJson);
+
+		private ServerFixture(string dataJson)
 		{
 			var port = FreePort();
 			BaseUrl = $"http://127.0.0.1:{port}";
@@ -105,16 +107,30 @@ namespace ForumReg.Tests
 			return port;
 		}
 
-		/// <summary>Starts the app through the Android host unless an app is running already.</summary>
+		/// <summary>The app started by StartApp.</summary>
+		public AppHost Host { get; private set; }
+
+		/// <summary>Starts the app through the Android host, once, for the code that needs ApplicationBase.Current.</summary>
 		public void StartApp()
 		{
-			if (!(Xamarin.Forms.Application.Current is ApplicationBase))
-				_host = AppHost.Start();
+			if (Host == null)
+				Host = AppHost.Start();
 		}
+
+		/// <summary>Runs the work on the app's main loop, as the app would, until it ends.</summary>
+		public T Run<T>(Func<Task<T>> work)
+		{
+			Host.Pump(() => true);
+			var task = work();
+			Assert.True(Host.Pump(() => task.IsCompleted, 60000), "Still running");
+			return task.GetAwaiter().GetResult();
+		}
+
+		public void Run(Func<Task> work) => Run(async () => { await work(); return true; });
 
 		public void Dispose()
 		{
-			_host?.Dispose();
+			Host?.Dispose();
 			if (!_process.HasExited)
 				_process.Kill();
 			_process.Dispose();

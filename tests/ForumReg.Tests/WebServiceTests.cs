@@ -23,6 +23,10 @@ using Xunit;
 
 namespace ForumReg.Tests
 {
+	/// <summary>
+	/// The repositories and helpers that talk to the service, run on the app's main loop against the
+	/// server stand-in.
+	/// </summary>
 	[Collection("App")]
 	public class WebServiceTests : IClassFixture<ServerFixture>
 	{
@@ -37,23 +41,11 @@ namespace ForumReg.Tests
 				UserDialogs.Messages.Clear();
 		}
 
-		private static bool Shown(string text, int waitMs = 3000)
-		{
-			for (var stop = DateTime.UtcNow.AddMilliseconds(waitMs); ; Thread.Sleep(50))
-			{
-				lock (UserDialogs.Messages)
-					if (UserDialogs.Messages.Contains(text))
-						return true;
-				if (DateTime.UtcNow > stop)
-					return false;
-			}
-		}
+		private bool shown(string text, int waitMs = 3000) =>
+			_server.Host.Pump(() => { lock (UserDialogs.Messages) return UserDialogs.Messages.Contains(text); }, waitMs);
 
-		private static async Task signIn(string login, string password, bool remember = false)
-		{
-			var info = await LoginHelper.Login(login, password, remember, Settings.Url);
-			Assert.True(info.Success);
-		}
+		private LoginInfo signIn(string login, string password, bool remember = false) =>
+			_server.Run(() => LoginHelper.Login(login, password, remember, Settings.Url));
 
 		[Theory]
 		[InlineData("allowed", ApplicationMode.Ok)]
@@ -61,7 +53,7 @@ namespace ForumReg.Tests
 		[InlineData("wrong subject", ApplicationMode.ErrorSubject)]
 		[InlineData("newer version", ApplicationMode.UpdateAvailable)]
 		[InlineData("required version", ApplicationMode.NewVersion)]
-		public async Task Init_TellsWhetherThisModuleAndVersionMayRun(string data, int status)
+		public void Init_TellsWhetherThisModuleAndVersionMayRun(string data, int status)
 		{
 			var version = Version.Parse(DependencyService.Get<IVersionProvider>().VersionName);
 			var next = new Version(version.Major + 1, 0).ToString();
@@ -72,21 +64,18 @@ namespace ForumReg.Tests
 			if (data == "newer version") module["version"] = next;
 			if (data == "required version") module["version"] = module["minVersion"] = next;
 
-			using (new ServerFixture(module.Root.ToString()))
-			{
-				var result = await InitRepository.Init();
-				Assert.Equal(status, result.Status);
-			}
+			using (ServerFixture.WithData(module.Root.ToString()))
+				Assert.Equal(status, _server.Run(InitRepository.Init).Status);
 		}
 
 		[Fact]
-		public async Task Contacts_ComeByIdAndByLogin_UnknownOnesLeftOut()
+		public void Contacts_ComeByIdAndByLogin_UnknownOnesLeftOut()
 		{
-			await signIn("user", "pass123");
+			Assert.True(signIn("user", "pass123").Success);
 
-			var byId = await ContactsRepository.UpdateContacts(new List<string> { "2", "10", "99" }, false, false);
+			var byId = _server.Run(() => ContactsRepository.UpdateContacts(new List<string> { "2", "10", "99" }, false, false));
 #pragma warning disable CS0618
-			var byLogin = await ContactsRepository.UpdateContactsInfo(new List<string> { "admin", "secretary" }, true);
+			var byLogin = _server.Run(() => ContactsRepository.UpdateContactsInfo(new List<string> { "admin", "secretary" }, true));
 #pragma warning restore CS0618
 
 			Assert.Equal(new[] { "2", "10" }, byId.Select(c => c.UserId));
@@ -97,13 +86,13 @@ namespace ForumReg.Tests
 		}
 
 		[Fact]
-		public async Task UserParameters_AreFetchedOncePerLogin()
+		public void UserParameters_AreFetchedOncePerLogin()
 		{
-			await signIn("user", "pass123");
+			Assert.True(signIn("user", "pass123").Success);
 
-			var first = await UserRepository.GetUserParameters("secretary");
-			var again = await UserRepository.GetUserParameters("secretary");
-			var unknown = await UserRepository.GetUserParameters("nobody");
+			var first = _server.Run(() => UserRepository.GetUserParameters("secretary"));
+			var again = _server.Run(() => UserRepository.GetUserParameters("secretary"));
+			var unknown = _server.Run(() => UserRepository.GetUserParameters("nobody"));
 
 			Assert.Equal(("10", "Maria Shevchenko"), (first.UserId, first.Name));
 			Assert.Same(first, again);
@@ -111,71 +100,70 @@ namespace ForumReg.Tests
 		}
 
 		[Fact]
-		public async Task Location_ThePointsSentAreKeptOnTheTrack()
+		public void Location_ThePointsSentAreKeptOnTheTrack()
 		{
-			await signIn("user", "pass123");
+			Assert.True(signIn("user", "pass123").Success);
 
-			var tracking = await LocationRepository.GetTrackingParameters("02:00:00:aa:bb:cc");
-			await LocationRepository.TrackLocation(tracking.TrackId, 50.45, 30.52, tracking.Url);
-			await LocationRepository.TrackLocation(tracking.TrackId, 50.46, 30.53, tracking.Url);
-			var unknownTrack = LocationRepository.TrackLocation(tracking.TrackId + 100, 1, 1, tracking.Url);
+			var tracking = _server.Run(() => LocationRepository.GetTrackingParameters("02:00:00:aa:bb:cc"));
+			_server.Run(() => LocationRepository.TrackLocation(tracking.TrackId, 50.45, 30.52, tracking.Url));
+			_server.Run(() => LocationRepository.TrackLocation(tracking.TrackId, 50.46, 30.53, tracking.Url));
 
 			using (var client = new HttpClient())
 			{
-				var points = JArray.Parse(await client.GetStringAsync($"{tracking.Url}?id={tracking.TrackId}"));
+				var points = JArray.Parse(client.GetStringAsync($"{tracking.Url}?id={tracking.TrackId}").Result);
 				Assert.Equal("[[50.45,30.52],[50.46,30.53]]", points.ToString(Newtonsoft.Json.Formatting.None));
 			}
-			await Assert.ThrowsAsync<HttpRequestException>(() => unknownTrack);
+			Assert.Throws<HttpRequestException>(() => _server.Run(() => LocationRepository.TrackLocation(tracking.TrackId + 100, 1, 1, tracking.Url)));
 		}
 
 		[Fact]
-		public async Task UploadedFile_DownloadsTheSame_WithProgressTo100()
+		public void UploadedFile_DownloadsTheSame_WithProgressTo100()
 		{
 			var text = string.Concat(Enumerable.Range(0, 5000).Select(i => $"line {i}\n"));
-			var reply = JObject.Parse(await FileUploaderPCL.UploadFile("report.txt", Encoding.UTF8.GetBytes(text)));
+			var reply = JObject.Parse(_server.Run(() => FileUploaderPCL.UploadFile("report.txt", Encoding.UTF8.GetBytes(text))));
 			var url = (string)reply["URL"];
 
-			var path = await FileDownloader.DownloadFile(Directory.CreateTempSubdirectory().FullName, "copy.txt", url, showProgress: true);
-			var downloaded = await FileDownloader.DownloadString(url);
+			var path = _server.Run(() => FileDownloader.DownloadFile(Directory.CreateTempSubdirectory().FullName, "copy.txt", url, showProgress: true));
+			var downloaded = _server.Run(() => FileDownloader.DownloadString(url));
 
 			Assert.Equal("report.txt", (string)reply["FILENAME"]);
 			Assert.Equal(text, File.ReadAllText(path));
 			Assert.Equal(text, downloaded);
-			Assert.True(Shown($"{Resources.Loading} 100%"));
-			await Assert.ThrowsAsync<HttpRequestException>(() => FileDownloader.DownloadString(url + "x"));
+			Assert.True(shown($"{Resources.Loading} 100%"));
+			Assert.Throws<HttpRequestException>(() => _server.Run(() => FileDownloader.DownloadString(url + "x")));
 		}
 
 		[Fact]
-		public async Task ChangePassword_WrongOldOrEmpty_ChangesNothing()
+		public void ChangePassword_WrongOldOrEmpty_ChangesNothing()
 		{
-			using (var server = new ServerFixture())
+			using (ServerFixture.WithData(ServerFixture.ShippedData))
 			{
-				await signIn("admin", "admin123");
+				Assert.True(signIn("admin", "admin123").Success);
 
-				Assert.Null(await ChangePasswordHelper.ChangePasssword("", "new1", false));
-				var wrong = await ChangePasswordHelper.ChangePasssword("bad", "new1", false);
+				Assert.Null(_server.Run(() => ChangePasswordHelper.ChangePasssword("", "new1", false)));
+				var wrong = _server.Run(() => ChangePasswordHelper.ChangePasssword("bad", "new1", false));
 
 				Assert.False(wrong.Success);
 				Assert.Equal("The old password is wrong", wrong.FailReason);
-				Assert.True(Shown("The old password is wrong"));
-				Assert.True((await LoginHelper.Login("admin", "admin123", false, Settings.Url)).Success);
+				Assert.True(shown("The old password is wrong", 0));
+				Assert.True(signIn("admin", "admin123").Success);
 			}
 		}
 
 		[Fact]
-		public async Task ChangePassword_NextSignInNeedsTheNewOne_RememberedAccountHoldsIt()
+		public void ChangePassword_NextSignInNeedsTheNewOne_RememberedAccountHoldsIt()
 		{
-			using (var server = new ServerFixture())
+			using (ServerFixture.WithData(ServerFixture.ShippedData))
 			{
-				await signIn("admin", "admin123", remember: true);
+				Assert.True(signIn("admin", "admin123", remember: true).Success);
 
-				var changed = await ChangePasswordHelper.ChangePasssword("admin123", "secret9", true);
+				var changed = _server.Run(() => ChangePasswordHelper.ChangePasssword("admin123", "secret9", true));
 
 				var account = Settings.Utility.FindAccountForService(Settings.ServerId);
 				Assert.True(changed.Success);
 				Assert.Equal(("ADMIN", "secret9"), (account.Login, account.Password));
-				Assert.False((await LoginHelper.Login("admin", "admin123", false, Settings.Url)).Success);
-				Assert.True((await LoginHelper.Login("admin", "secret9", false, Settings.Url)).Success);
+				Assert.False(signIn("admin", "admin123").Success);
+				Assert.True(signIn("admin", "secret9").Success);
 			}
 		}
 
@@ -197,23 +185,23 @@ namespace ForumReg.Tests
 			Assert.True(none.IsNull);
 			Assert.True(failed.HasError);
 			Assert.False(done.HasError || done.IsNull);
-			Assert.True(Shown("Not saved") && Shown("Saved"));
-			Assert.False(Shown("Failed", 0));
+			Assert.True(shown("Not saved") && shown("Saved"));
+			Assert.False(shown("Failed", 0));
 		}
 
 		[Fact]
-		public async Task Execute_NoServer_ReturnsDefaultAfterAToast()
+		public void Execute_NoServer_ReturnsDefaultAfterAToast()
 		{
 			Settings.Url = $"http://127.0.0.1:{ServerFixture.FreePort()}/webservice.asmx";
 
-			var result = await WebServiceHelper.Execute<InitResult>("INIT", new object());
+			var result = _server.Run(() => WebServiceHelper.Execute<InitResult>("INIT", new object()));
 
 			Assert.Null(result);
-			Assert.True(Shown(Resources.CannotConnectToServer, 0));
+			Assert.True(shown(Resources.CannotConnectToServer, 0));
 		}
 
 		[Fact]
-		public async Task Execute_EmptyReply_TriesEachTimeThenToasts_Cancelled_TriesNone()
+		public void Execute_EmptyReply_TriesEachTimeThenToasts_Cancelled_TriesNone()
 		{
 			var url = $"http://127.0.0.1:{ServerFixture.FreePort()}/";
 			var tries = 0;
@@ -225,15 +213,15 @@ namespace ForumReg.Tests
 					while (listener.IsListening)
 					{
 						var context = await listener.GetContextAsync();
-						tries++;
+						Interlocked.Increment(ref tries);
 						context.Response.Close();
 					}
 				});
 
-				var result = await WebServiceHelper.Execute<Dictionary<string, object>>("CHECKPASSRECOVERY", new object(),
-					new ExecuteParameters { CustomUrl = url + "webservice.asmx", TryConnectCount = 2 });
-				var cancelled = await WebServiceHelper.Execute<Dictionary<string, object>>("CHECKPASSRECOVERY", new object(),
-					new ExecuteParameters { CustomUrl = url + "webservice.asmx", CancellationToken = new CancellationToken(true) });
+				var result = _server.Run(() => WebServiceHelper.Execute<Dictionary<string, object>>("CHECKPASSRECOVERY", new object(),
+					new ExecuteParameters { CustomUrl = url + "webservice.asmx", TryConnectCount = 2 }));
+				var cancelled = _server.Run(() => WebServiceHelper.Execute<Dictionary<string, object>>("CHECKPASSRECOVERY", new object(),
+					new ExecuteParameters { CustomUrl = url + "webservice.asmx", CancellationToken = new CancellationToken(true) }));
 
 				Assert.Null(result);
 				Assert.Null(cancelled);
