@@ -37,12 +37,21 @@ namespace Common.Core.Helpers
                 return result;
 
             SetSession(result.Ticket, login, result.Id);
+            // The ticket of a reply that asks for a temporary password becomes a session once the code is right.
+            if (result.TempPasswordRequired && !await checkTempPassword(result.TempPasswordMessage))
+            {
+                Settings.Ticket = null;
+                result.Success = false;
+                result.FailReason = Resources.TempPasswordIsIncorrect;
+                return result;
+            }
+
             Settings.Utility.Delete(login, url);
             if (remember)
                 Settings.Utility.Save(new Account { Login = login, Password = password, ServerUrl = url });
 
             if (result.NeedChangePassword || result.TempPasswordRequired)
-                gotoChangePassword(result.TempPasswordMessage);
+                gotoChangePassword();
             return result;
         }
 
@@ -86,17 +95,22 @@ namespace Common.Core.Helpers
             Settings.UserId = userId;
         }
 
+        private static async Task<bool> checkTempPassword(string message)
+        {
+            string code = await Application.Current.MainPage.DisplayPromptAsync(Resources.PasswordVerification, message,
+                keyboard: Keyboard.Numeric);
+            if (string.IsNullOrWhiteSpace(code))
+                return false;
+            Dictionary<string, object> check = await AltLoginRepository.CheckTempPassword(code.Trim());
+            return check != null && IsSuccess(check);
+        }
+
         /// <summary>
         /// Queued, so that it lands on the main page that the caller opens after sign-in.
         /// </summary>
-        private static void gotoChangePassword(string message)
+        private static void gotoChangePassword()
         {
-            Device.BeginInvokeOnMainThread(async () =>
-            {
-                if (!string.IsNullOrEmpty(message))
-                    ApplicationBase.Current.ShowToast(message);
-                await Application.Current.MainPage.Navigation.PushModalAsync(new ChangePasswordPage());
-            });
+            Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.Navigation.PushModalAsync(new ChangePasswordPage()));
         }
 
         private const string LOGIN = "LOGIN";

@@ -452,7 +452,7 @@ namespace Common.Core.ViewModel
 					null,
 					"https://www.googleapis.com/auth/userinfo.email",
 					new Uri("https://accounts.google.com/o/oauth2/auth"),
-					new Uri("com.googleusercontent.apps.YOUR_GOOGLE_CLIENT_ID:/oauth2redirect"),
+					new Uri("com.googleusercontent.apps.YOUR-GOOGLE-CLIENT-ID:/oauth2redirect"),
 					new Uri("https://accounts.google.com/o/oauth2/token"),
 					null,
 					true)
