@@ -2,10 +2,10 @@ using System;
 using System.Net.NetworkInformation;
 using Acr.UserDialogs;
 using Common.Core.Helpers;
-using Common.Core.Properties;
 using Common.Core.View;
 using Common.Core.ViewModel;
 using Xamarin.Forms;
+using ResourceStrings = Common.Core.Properties.Resources;
 using WebServiceURLViewModel = Common.Core.ViewModel.UrlSettingsViewModel.WebServiceURLViewModel;
 
 namespace Common.Core
@@ -90,14 +90,14 @@ namespace Common.Core
         /// </summary>
         private async void editUrl(WebServiceURLViewModel url)
         {
-            var text = await MainPage.DisplayPromptAsync(url == null ? Resources.AddUrl : Resources.Edit, Resources.WebServiceUrl,
-                Resources.Save, Resources.Cancel, keyboard: Keyboard.Url, initialValue: url?.WebServiceUrl ?? "");
+            var text = await MainPage.DisplayPromptAsync(url == null ? ResourceStrings.AddUrl : ResourceStrings.Edit, ResourceStrings.WebServiceUrl,
+                ResourceStrings.Save, ResourceStrings.Cancel, keyboard: Keyboard.Url, initialValue: url?.WebServiceUrl ?? "");
             if (string.IsNullOrWhiteSpace(text))
                 return;
             text = text.Trim();
             if (!Uri.TryCreate(text, UriKind.Absolute, out var uri))
             {
-                ShowToast(Resources.WrongUrl);
+                ShowToast(ResourceStrings.WrongUrl);
                 return;
             }
 
