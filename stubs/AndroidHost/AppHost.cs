@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using Acr.UserDialogs;
 using Android.App;
 using Android.OS;
@@ -19,7 +18,7 @@ namespace AndroidHost
 	{
 		readonly List<object> _targets = new List<object>();
 		readonly List<string> _lines = new List<string>();
-		StringBuilder _screen;
+		readonly System.Threading.SynchronizationContext _previousContext = System.Threading.SynchronizationContext.Current;
 
 		public Looper Looper { get; }
 		public Activity Activity { get; }
@@ -58,6 +57,8 @@ namespace AndroidHost
 			UserDialogs.Shown -= OnShown;
 			Forms.UriOpened -= OnUriOpened;
 			Platform?.Stop();
+			if (Looper.IsMainThread)
+				System.Threading.SynchronizationContext.SetSynchronizationContext(_previousContext);
 		}
 
 		/// <summary>Runs the main loop until the condition holds (true) or the time passes (false).</summary>
