@@ -8,7 +8,7 @@ using Common.Core.Helpers;
 using Common.Core.Tools;
 using Common.Core.ViewModel;
 using Common.EUSign;
-using Common.EUSign.Helpers;
+using EUSettings = Common.EUSign.Helpers.EUSettings;
 using Common.EUSign.Interfaces;
 using Common.EUSign.Model;
 using Xamarin.Forms;
@@ -22,18 +22,15 @@ namespace ForumReg.Tests
 	/// signature sign-in from the program's start against the server stand-in.
 	/// </summary>
 	[Collection("App")]
-	public class SignatureTests : IClassFixture<ServerFixture>, IDisposable
+	public class SignatureTests : IDisposable
 	{
 		private const string Password = "secret1";
-		private readonly ServerFixture _server;
 		private readonly AppHost _host;
 		private readonly string _login = "user" + Guid.NewGuid().ToString("N");
 		private readonly byte[] _key = SignatureTestKey.Make(Password);
 
-		public SignatureTests(ServerFixture server)
+		public SignatureTests()
 		{
-			_server = server;
-			Settings.Url = server.ServiceUrl;
 			Settings.Ticket = "";
 			Settings.RememberMe = false;
 			Acr.UserDialogs.UserDialogs.Messages.Clear();
@@ -174,13 +171,14 @@ namespace ForumReg.Tests
 		[Fact]
 		public void SecureConnection_ThroughTheGateway_SignsInWithTheKey()
 		{
+			using var server = new ServerFixture();
 			openSignInPage();
 			Assert.Null(_host.Do("tab 2"));
 			_host.Tap("Add secure connection");
 			Assert.True(_host.WaitFor("button Connect"), _host.Screen());
 			_host.Type("entry Title", "Gateway");
 			_host.Type("entry Secure gateway", "127.0.0.1");
-			_host.Type("entry Port", new Uri(_server.BaseUrl).Port.ToString());
+			_host.Type("entry Port", new Uri(server.BaseUrl).Port.ToString());
 			_host.Type("entry Web service URL", "http://forum.example/webservice.asmx");
 			chooseKey();
 			_host.Tap("button Connect");
@@ -196,13 +194,14 @@ namespace ForumReg.Tests
 			finally
 			{
 				Settings.Urls = new ObservableCollectionFast<UrlSettingsViewModel.WebServiceURLViewModel>(Settings.Urls.Where(u => !u.IsSecure));
-				Settings.Url = _server.ServiceUrl;
+				Settings.Url = server.ServiceUrl;
 			}
 		}
 
 		[Fact]
 		public void SignatureLogin_AWrongPasswordIsRefused_TheRightOneSignsIn()
 		{
+			using var server = new ServerFixture();
 			openSignInPage();
 			_host.Tap("button " + Common.Core.Properties.Resources.DS);
 			Assert.True(_host.WaitFor("button Choose"), _host.Screen());
