@@ -19,7 +19,7 @@ namespace LibraryExample
 	[Activity(Label = "Library example", MainLauncher = true)]
 	public class ExampleActivity : MainActivityBase
 	{
-		public override ApplicationBase CreateApplication() => new ExampleApp(Environment.GetCommandLineArgs().Skip(2).ToArray());
+		public override ApplicationBase CreateApplication() => new ExampleApp(Environment.GetCommandLineArgs().Skip(2).Where(File.Exists).ToArray());
 	}
 
 	public class ExampleApp : ApplicationBase
