@@ -46,13 +46,13 @@ namespace Common.Core
         {
             MainPage = new NavigationPage(new WelcomeStartPage());
 
-            MessagingCenter.Subscribe<ApplicationBase>(this, "UrlEdit", app => editUrl(null));
-            MessagingCenter.Subscribe<ApplicationBase, WebServiceURLViewModel>(this, "UrlEdit", (app, url) => editUrl(url));
+            MessagingCenter.Subscribe<ApplicationBase>(this, "UrlEdit", app => editUrl(null), this);
+            MessagingCenter.Subscribe<ApplicationBase, WebServiceURLViewModel>(this, "UrlEdit", (app, url) => editUrl(url), this);
             MessagingCenter.Subscribe<ApplicationBase>(this, "AddSecureConnection",
-                app => MainPage.Navigation.PushAsync(new SecureConnectionPage()));
+                app => MainPage.Navigation.PushAsync(new SecureConnectionPage()), this);
             MessagingCenter.Subscribe<ApplicationBase, WebServiceURLViewModel>(this, "EditSecureConnection",
-                (app, url) => MainPage.Navigation.PushAsync(new SecureConnectionPage(url)));
-            MessagingCenter.Subscribe<ApplicationBase, Action<string>>(this, "ScanBarcode", (app, callback) => scanBarcode(callback));
+                (app, url) => MainPage.Navigation.PushAsync(new SecureConnectionPage(url)), this);
+            MessagingCenter.Subscribe<ApplicationBase, Action<string>>(this, "ScanBarcode", (app, callback) => scanBarcode(callback), this);
         }
 
         protected override async void OnStart()

@@ -1,0 +1,228 @@
+using System;
+using System.Linq;
+using Acr.UserDialogs;
+using AndroidHost;
+using Common.Core.Helpers;
+using Common.Core.View;
+using Xamarin.Forms;
+using Xunit;
+using Strings = Common.Core.Properties.Resources;
+
+namespace ForumReg.Tests
+{
+	/// <summary>
+	/// Every sign-in path as a user takes it: from the welcome page's Login button, against the server stand-in.
+	/// </summary>
+	[Collection("App")]
+	public class SignInTests
+	{
+		private static AppHost openSignIn()
+		{
+			// A new process starts without a session.
+			Settings.Ticket = null;
+			lock (UserDialogs.Messages)
+				UserDialogs.Messages.Clear();
+			var host = AppHost.Start();
+			Assert.True(host.WaitFor("button " + Strings.Login), host.Screen());
+			host.Tap("button " + Strings.Login);
+			Assert.True(host.Pump(() => host.Platform.TopPage?.Parent is AuthenticationPage), host.Screen());
+			return host;
+		}
+
+		private static bool toasted(AppHost host, string text) =>
+			host.Pump(() => { lock (UserDialogs.Messages) return UserDialogs.Messages.Contains(text); }, 5000);
+
+		private static void signedInAs(AppHost host, string login)
+		{
+			Assert.True(host.WaitFor($"{Strings.Welcome}, {login}"), host.Screen());
+			Assert.Empty(host.Looper.Crashes);
+		}
+
+		private static void typePassword(AppHost host, string login, string password)
+		{
+			host.Type("entry " + Strings.UserLogin, login);
+			host.Type("entry " + Strings.UserPassword, password);
+			host.Tap("button " + Strings.Login);
+		}
+
+		/// <summary>The code the server "sent" to the address, the nth time (from 1).</summary>
+		private static string code(ServerFixture server, AppHost host, string to, int nth = 1)
+		{
+			string[] lines = null;
+			Assert.True(host.Pump(() => (lines = server.Output.Where(l => l.Contains($" sent to {to}: ")).ToArray()).Length >= nth, 5000));
+			return lines[nth - 1].Substring(lines[nth - 1].LastIndexOf(' ') + 1);
+		}
+
+		[Fact]
+		public void PasswordSignInAndRememberedNextStart()
+		{
+			using (var server = new ServerFixture())
+			{
+				using (var host = openSignIn())
+				{
+					host.Tap("button " + Strings.Login);
+					Assert.True(toasted(host, Strings.EnterLoginAndPassword));
+
+					typePassword(host, "user", "wrong");
+					Assert.True(toasted(host, "Wrong login or password"));
+					Assert.False(Settings.IsAutenticated);
+
+					if (host.Screen().Contains("switch off"))
+						Assert.Null(host.Do("toggle " + host.Find("switch")));
+					typePassword(host, "user", "pass123");
+					signedInAs(host, "user");
+				}
+
+				Settings.Ticket = null;
+				using (var host = AppHost.Start())
+					signedInAs(host, "user");
+			}
+		}
+
+		[Theory]
+		[InlineData(true, "+380501112233")]
+		[InlineData(false, "user@forum.example")]
+		public void CodeSentBySmsOrEmail(bool isSms, string to)
+		{
+			using (var server = new ServerFixture())
+			using (var host = openSignIn())
+			{
+				host.Tap("button " + (isSms ? Strings.Sms : Strings.Email));
+				Assert.True(host.Pump(() => host.Platform.TopPage is AltLoginPage), host.Screen());
+
+				host.Tap("button " + Strings.GetPassBy);
+				Assert.True(toasted(host, isSms ? Strings.EnterYourPhone : Strings.EnterYourMail));
+				host.Type("entry", isSms ? "+380000000000" : "nobody@forum.example");
+				host.Tap("button " + Strings.GetPassBy);
+				Assert.True(toasted(host, isSms ? "Unknown phone number" : "Unknown e-mail"));
+
+				host.Type("entry", to);
+				host.Tap("button " + Strings.GetPassBy);
+				var sent = code(server, host, to);
+				Assert.True(host.WaitFor("entry " + Strings.UserPassword), host.Screen());
+
+				host.Type("entry " + Strings.UserPassword, sent == "100000" ? "100001" : "100000");
+				host.Tap("button " + Strings.Login);
+				Assert.True(toasted(host, "Wrong code"));
+				Assert.False(Settings.IsAutenticated);
+
+				host.Type("entry " + Strings.UserPassword, sent);
+				host.Tap("button " + Strings.Login);
+				signedInAs(host, "user");
+			}
+		}
+
+		[Fact]
+		public void QrCode()
+		{
+			using (new ServerFixture())
+			using (var host = openSignIn())
+			{
+				host.Tap("button QR");
+				Assert.True(host.WaitFor("button Scan"), host.Screen());
+				host.Type("entry", "QR-NOBODY");
+				host.Tap("button Scan");
+				Assert.True(toasted(host, "Unknown user"));
+
+				Assert.True(host.WaitFor("button QR"), host.Screen());
+				host.Tap("button QR");
+				Assert.True(host.WaitFor("button Scan"), host.Screen());
+				host.Type("entry", "QR-USER-1");
+				host.Tap("button Scan");
+				signedInAs(host, "user");
+			}
+		}
+
+		[Theory]
+		[InlineData("Google", "google-token-user", "user")]
+		[InlineData("Facebook", "facebook-token-admin", "admin")]
+		public void GoogleOrFacebook(string provider, string token, string login)
+		{
+			using (new ServerFixture())
+			using (var host = openSignIn())
+			{
+				host.Tap("button " + provider);
+				Assert.True(host.WaitFor("button OK"), host.Screen());
+				host.Type("entry", token);
+				host.Tap("button OK");
+				signedInAs(host, login);
+			}
+		}
+
+		[Fact]
+		public void ForgotPasswordOpensTheServersLink()
+		{
+			using (var server = new ServerFixture())
+			using (var host = openSignIn())
+			{
+				host.Tap("button " + Strings.ForgotPasswordQuestion);
+				Assert.True(host.Pump(() => Forms.OpenedUris.Contains(new Uri(server.BaseUrl + "/recovery")), 5000));
+			}
+		}
+
+		[Fact]
+		public void ForgotPasswordWhereTheServerRefuses()
+		{
+			using (new ServerFixture(ServerFixture.ShippedData.Replace("\"allowed\": true", "\"allowed\": false")))
+			using (var host = openSignIn())
+			{
+				host.Tap("button " + Strings.ForgotPasswordQuestion);
+				Assert.True(toasted(host, Strings.PasswordRecoveryForbidden));
+			}
+		}
+
+		[Fact]
+		public void ChangePasswordFromTheMenu()
+		{
+			using (var server = new ServerFixture())
+			using (var host = openSignIn())
+			{
+				typePassword(host, "user", "pass123");
+				signedInAs(host, "user");
+				host.Tap("menu");
+				host.Tap("button " + Strings.ChangePassword);
+				Assert.True(host.Pump(() => host.Platform.TopPage is ChangePasswordPage), host.Screen());
+
+				host.Tap("button " + Strings.Change);
+				Assert.True(toasted(host, Strings.YouMustFillAllFields));
+
+				host.Type("entry " + Strings.OldPassword, "pass123");
+				host.Type("entry " + Strings.NewPassword, "newpass1");
+				host.Type("entry " + Strings.Repeat, "newpass2");
+				host.Tap("button " + Strings.Change);
+				Assert.True(toasted(host, Strings.PasswordsDoNotMatch));
+
+				host.Type("entry " + Strings.Repeat, "newpass1");
+				host.Tap("button " + Strings.Change);
+				Assert.True(toasted(host, Strings.PasswordChanged));
+				signedInAs(host, "user");
+				Assert.False(host.Platform.TopPage is ChangePasswordPage);
+				Assert.Contains("Password of user changed", server.Output);
+				// The menu's push holds further pushes for a while: let it end with this app.
+				Assert.True(host.Pump(() => host.IsSettled));
+			}
+		}
+
+		[Fact]
+		public void TemporaryPasswordThenANewOne()
+		{
+			using (var server = new ServerFixture())
+			using (var host = openSignIn())
+			{
+				typePassword(host, "guard", "guard123");
+				var first = code(server, host, "+380507778899");
+				Assert.True(host.WaitFor("-- prompt:"), host.Screen());
+				host.Answer(first == "100000" ? "100001" : "100000");
+				Assert.True(toasted(host, Strings.TempPasswordIsIncorrect));
+				Assert.False(Settings.IsAutenticated);
+
+				host.Tap("button " + Strings.Login);
+				var second = code(server, host, "+380507778899", 2);
+				Assert.True(host.WaitFor("-- prompt:"), host.Screen());
+				host.Answer(second);
+				Assert.True(host.Pump(() => host.Platform.TopPage is ChangePasswordPage), host.Screen());
+				Assert.True(Settings.IsAutenticated);
+			}
+		}
+	}
+}
