@@ -170,7 +170,7 @@ namespace AndroidHost
 				case ListView list:
 					var cells = list.TemplatedItems;
 					for (var i = 0; i < cells.Count; i++)
-						Cell(cells[i], (list, i), indent);
+						Cell(cells[i], (list, i), indent, list.SelectedItem != null && list.SelectedItem == cells[i].BindingContext);
 					return;
 				case TableView table:
 					foreach (var cell in table.Root.SelectMany(section => section))
@@ -182,10 +182,10 @@ namespace AndroidHost
 					Walk(child, indent + (view != null && view.GestureRecognizers.Count > 0 ? "  " : ""));
 		}
 
-		void Cell(Cell cell, object target, string indent)
+		void Cell(Cell cell, object target, string indent, bool selected = false)
 		{
 			var text = cell is TextCell t ? t.Text + (string.IsNullOrEmpty(t.Detail) ? "" : " — " + t.Detail) : cell is SwitchCell sc ? sc.Text : "";
-			Add(indent + Number(target) + "row " + text);
+			Add(indent + Number(target) + (selected ? "row (selected) " : "row ") + text);
 			if (cell is ViewCell viewCell && viewCell.View != null)
 				Walk(viewCell.View, indent + "    ");
 			foreach (var action in cell.ContextActions)

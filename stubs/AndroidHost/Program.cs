@@ -41,7 +41,7 @@ namespace AndroidHost
 					{
 						var error = host.Do(command);
 						if (error != null)
-							Console.WriteLine(error);
+							Console.Write(error + Environment.NewLine + "> ");
 					}, null);
 				}
 				waitForScreen();
