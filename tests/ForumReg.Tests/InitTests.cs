@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AndroidHost;
+using Xamarin.Forms;
+using Xunit;
+using Strings = Common.Core.Properties.Resources;
+
+namespace ForumReg.Tests
+{
+	/// <summary>
+	/// The server's INIT answer decides the start (InitHelper, run by ApplicationBase.OnStart): the app's
+	/// version is 1.0.0 and the server's data file says which module, object and versions it knows.
+	/// </summary>
+	[Collection("App")]
+	public class InitTests
+	{
+		const string Shipped = "{ \"name\": \"FORUMREG\", \"objects\": [ \"FORUM\" ], \"version\": \"1.0\", \"minVersion\": \"1.0\" }";
+
+		static string Data(string module = "FORUMREG", string subject = "FORUM", string version = "1.0", string minVersion = "1.0")
+		{
+			Assert.Contains(Shipped, ServerFixture.ShippedData);
+			return ServerFixture.ShippedData.Replace(Shipped,
+				$"{{ \"name\": \"{module}\", \"objects\": [ \"{subject}\" ], \"version\": \"{version}\", \"minVersion\": \"{minVersion}\" }}");
+		}
+
+		/// <summary>The addresses the app opened since its start.</summary>
+		static readonly List<string> Opened = new List<string>();
+
+		/// <summary>Starts the app on a server with the given data.</summary>
+		static void Start(string data, Action<AppHost, ServerFixture> check)
+		{
+			Opened.Clear();
+			Action<Uri> open = uri => Opened.Add(uri.ToString());
+			Forms.UriOpened += open;
+			try
+			{
+				using (var server = new ServerFixture(data))
+				using (var host = AppHost.Start())
+				{
+					check(host, server);
+					Assert.Empty(host.Looper.Crashes);
+				}
+			}
+			finally
+			{
+				Forms.UriOpened -= open;
+			}
+		}
+
+		static void AssertAlertThenClose(AppHost host, string text)
+		{
+			Assert.True(host.WaitFor(text), host.Screen());
+			Assert.False(host.HasExited);
+			host.Answer("OK");
+			Assert.True(host.Pump(() => host.HasExited), host.Screen());
+		}
+
+		static void AssertGoesOn(AppHost host, ServerFixture server)
+		{
+			Assert.True(host.Pump(() => server.Output.Any(line => line.StartsWith("INIT"))), host.Screen());
+			host.Pump(2000);
+			Assert.False(host.HasExited);
+			Assert.Empty(host.Platform.Dialogs);
+			Assert.Empty(Opened);
+			Assert.Contains("button " + Strings.Login, host.Screen());
+		}
+
+		[Fact]
+		public void AllowedModuleGoesOn() => Start(Data(), AssertGoesOn);
+
+		[Fact]
+		public void UnknownModuleAlertsAndCloses() =>
+			Start(Data(module: "OTHER"), (host, server) => AssertAlertThenClose(host, $"{Strings.NoModule} \"FORUMREG\""));
+
+		[Fact]
+		public void WrongSubjectAlertsAndCloses() =>
+			Start(Data(subject: "OTHER"), (host, server) => AssertAlertThenClose(host, $"{Strings.TheApplicationCanBeRunOnlyAtSubject} \"FORUM\""));
+
+		/// <summary>A required version: the update provider opens the store page, the app says where to get it and closes.</summary>
+		[Fact]
+		public void RequiredVersionOpensTheStoreAndCloses() =>
+			Start(Data(version: "2.0", minVersion: "2.0"), (host, server) =>
+			{
+				AssertAlertThenClose(host, $"{Strings.InstallNewVersionOfApplicationFrom} {Strings.PlayMarket}");
+				Assert.StartsWith("market://details", Assert.Single(Opened));
+			});
+
+		/// <summary>A newer version that is not required: the update provider's download (INIT names no package here), no store, no alert.</summary>
+		[Fact]
+		public void NewerVersionGoesOn() => Start(Data(version: "2.0"), AssertGoesOn);
+	}
+}
