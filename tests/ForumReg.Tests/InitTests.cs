@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AndroidHost;
+using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xunit;
 using Strings = Common.Core.Properties.Resources;
@@ -15,13 +16,15 @@ namespace ForumReg.Tests
 	[Collection("App")]
 	public class InitTests
 	{
-		const string Shipped = "{ \"name\": \"FORUMREG\", \"objects\": [ \"FORUM\" ], \"version\": \"1.0\", \"minVersion\": \"1.0\" }";
-
-		static string Data(string module = "FORUMREG", string subject = "FORUM", string version = "1.0", string minVersion = "1.0")
+		/// <summary>The shipped data with its module's fields changed.</summary>
+		static string Data(string name = "FORUMREG", string subject = "FORUM", string version = "1.0", string minVersion = "1.0")
 		{
-			Assert.Contains(Shipped, ServerFixture.ShippedData);
-			return ServerFixture.ShippedData.Replace(Shipped,
-				$"{{ \"name\": \"{module}\", \"objects\": [ \"{subject}\" ], \"version\": \"{version}\", \"minVersion\": \"{minVersion}\" }}");
+			var module = JObject.Parse(ServerFixture.ShippedData)["modules"][0];
+			module["name"] = name;
+			module["objects"] = new JArray(subject);
+			module["version"] = version;
+			module["minVersion"] = minVersion;
+			return module.Root.ToString();
 		}
 
 		/// <summary>The addresses the app opened since its start.</summary>
@@ -71,7 +74,7 @@ namespace ForumReg.Tests
 
 		[Fact]
 		public void UnknownModuleAlertsAndCloses() =>
-			Start(Data(module: "OTHER"), (host, server) => AssertAlertThenClose(host, $"{Strings.NoModule} \"FORUMREG\""));
+			Start(Data(name: "OTHER"), (host, server) => AssertAlertThenClose(host, $"{Strings.NoModule} \"FORUMREG\""));
 
 		[Fact]
 		public void WrongSubjectAlertsAndCloses() =>
@@ -80,7 +83,7 @@ namespace ForumReg.Tests
 		/// <summary>A required version: the update provider opens the store page, the app says where to get it and closes.</summary>
 		[Fact]
 		public void RequiredVersionOpensTheStoreAndCloses() =>
-			Start(Data(version: "2.0", minVersion: "2.0"), (host, server) =>
+			Start(Data(version: "9.0", minVersion: "9.0"), (host, server) =>
 			{
 				AssertAlertThenClose(host, $"{Strings.InstallNewVersionOfApplicationFrom} {Strings.PlayMarket}");
 				Assert.StartsWith("market://details", Assert.Single(Opened));
@@ -88,6 +91,6 @@ namespace ForumReg.Tests
 
 		/// <summary>A newer version that is not required: the update provider's download (INIT names no package here), no store, no alert.</summary>
 		[Fact]
-		public void NewerVersionGoesOn() => Start(Data(version: "2.0"), AssertGoesOn);
+		public void NewerVersionGoesOn() => Start(Data(version: "9.0"), AssertGoesOn);
 	}
 }
