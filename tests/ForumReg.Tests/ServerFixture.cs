@@ -31,10 +31,9 @@ namespace ForumReg.Tests
 
 		public ServerFixture() : this(null) { }
 
-		/// <summary>A server of its own on the given data file's text.</summary>
-		public static ServerFixture WithData(string dataJson) => new ServerFixture(dataJson);
-
-		private ServerFixture(string dataJson)
+		/// <param name="dataJson">The data file's text; null for the shipped stubs/Server/data.json.</param>
+		/// <remarks>Internal: a class fixture may have one public constructor.</remarks>
+		internal ServerFixture(string dataJson)
 		{
 			var port = FreePort();
 			BaseUrl = $"http://127.0.0.1:{port}";

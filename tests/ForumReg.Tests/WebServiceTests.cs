@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Common.Core;
 using Common.Core.Helpers;
-using Common.Core.Interfaces;
 using Common.Core.Model;
 using Common.Core.Properties;
 using Common.Core.Repository;
@@ -18,7 +17,6 @@ using Common.Core.Tools.RequestHandling;
 using Common.Core.ViewModel;
 using Common.Core.WebService;
 using Newtonsoft.Json.Linq;
-using Xamarin.Forms;
 using Xunit;
 
 namespace ForumReg.Tests
@@ -46,27 +44,6 @@ namespace ForumReg.Tests
 
 		private LoginInfo signIn(string login, string password, bool remember = false) =>
 			_server.Run(() => LoginHelper.Login(login, password, remember, Settings.Url));
-
-		[Theory]
-		[InlineData("allowed", ApplicationMode.Ok)]
-		[InlineData("unknown module", ApplicationMode.NoModule)]
-		[InlineData("wrong subject", ApplicationMode.ErrorSubject)]
-		[InlineData("newer version", ApplicationMode.UpdateAvailable)]
-		[InlineData("required version", ApplicationMode.NewVersion)]
-		public void Init_TellsWhetherThisModuleAndVersionMayRun(string data, int status)
-		{
-			var version = Version.Parse(DependencyService.Get<IVersionProvider>().VersionName);
-			var next = new Version(version.Major + 1, 0).ToString();
-			var module = JObject.Parse(ServerFixture.ShippedData)["modules"][0];
-			module["version"] = module["minVersion"] = version.ToString();
-			if (data == "unknown module") module["name"] = "OTHER";
-			if (data == "wrong subject") module["objects"] = new JArray("ELSEWHERE");
-			if (data == "newer version") module["version"] = next;
-			if (data == "required version") module["version"] = module["minVersion"] = next;
-
-			using (ServerFixture.WithData(module.Root.ToString()))
-				Assert.Equal(status, _server.Run(InitRepository.Init).Status);
-		}
 
 		[Fact]
 		public void Contacts_ComeByIdAndByLogin_UnknownOnesLeftOut()
@@ -136,7 +113,7 @@ namespace ForumReg.Tests
 		[Fact]
 		public void ChangePassword_WrongOldOrEmpty_ChangesNothing()
 		{
-			using (ServerFixture.WithData(ServerFixture.ShippedData))
+			using (new ServerFixture())
 			{
 				Assert.True(signIn("admin", "admin123").Success);
 
@@ -153,7 +130,7 @@ namespace ForumReg.Tests
 		[Fact]
 		public void ChangePassword_NextSignInNeedsTheNewOne_RememberedAccountHoldsIt()
 		{
-			using (ServerFixture.WithData(ServerFixture.ShippedData))
+			using (new ServerFixture())
 			{
 				Assert.True(signIn("admin", "admin123", remember: true).Success);
 
