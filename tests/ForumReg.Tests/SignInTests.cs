@@ -18,8 +18,6 @@ namespace ForumReg.Tests
 	{
 		private static AppHost openSignIn()
 		{
-			// A new process starts without a session.
-			Settings.Ticket = null;
 			lock (UserDialogs.Messages)
 				UserDialogs.Messages.Clear();
 			var host = AppHost.Start();
@@ -73,7 +71,6 @@ namespace ForumReg.Tests
 					signedInAs(host, "user");
 				}
 
-				Settings.Ticket = null;
 				using (var host = AppHost.Start())
 					signedInAs(host, "user");
 			}

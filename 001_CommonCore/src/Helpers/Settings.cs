@@ -23,6 +23,28 @@ namespace Common.Core.Helpers
         private static void set(string key, string value) => AppSettings.AddOrUpdateValue(key, value);
         private static void set(string key, bool value) => AppSettings.AddOrUpdateValue(key, value);
 
+        private static ObservableCollectionFast<WebServiceURLViewModel> _urls;
+
+        // The session (ticket, login, user id) lives in memory with the running application only: a new start is signed out.
+        private static ApplicationBase _sessionApp;
+        private static readonly Dictionary<string, string> _session = new Dictionary<string, string>();
+
+        private static string session(string key)
+        {
+            if (_sessionApp != ApplicationBase.Current)
+            {
+                _session.Clear();
+                _sessionApp = ApplicationBase.Current;
+            }
+            return _session.TryGetValue(key, out var value) ? value : string.Empty;
+        }
+
+        private static void session(string key, string value)
+        {
+            session(key);
+            _session[key] = value;
+        }
+
         /// <summary>
         /// The service address; until one is chosen, the application's default.
         /// </summary>
@@ -33,17 +55,20 @@ namespace Common.Core.Helpers
         }
 
         /// <summary>
-        /// The saved connections, kept as JSON of the fields that describe them.
+        /// The saved connections, kept as JSON of the fields that describe them; the collection last set or loaded is handed back.
         /// </summary>
         public static ObservableCollectionFast<WebServiceURLViewModel> Urls
         {
             get
             {
+                if (_urls != null)
+                    return _urls;
                 var json = get(nameof(Urls));
-                return string.IsNullOrEmpty(json) ? null : new ObservableCollectionFast<WebServiceURLViewModel>(JsonConvert.DeserializeObject<List<WebServiceURLViewModel>>(json));
+                return _urls = string.IsNullOrEmpty(json) ? null : new ObservableCollectionFast<WebServiceURLViewModel>(JsonConvert.DeserializeObject<List<WebServiceURLViewModel>>(json));
             }
             set
             {
+                _urls = value;
                 set(nameof(Urls), value == null ? null : JsonConvert.SerializeObject(value.Select(u => new
                 {
                     u.Title, u.WebServiceUrl, u.FullWebServiceUrl, u.IsSecure, u.GatewayAddress, u.GatewayPort,
@@ -72,23 +97,23 @@ namespace Common.Core.Helpers
 
         public static string UserLogin
         {
-            get { return get(nameof(UserLogin), string.Empty); }
-            set { set(nameof(UserLogin), value); }
+            get { return session(nameof(UserLogin)); }
+            set { session(nameof(UserLogin), value); }
         }
 
         public static string UserId
         {
-            get { return get(nameof(UserId), string.Empty); }
-            set { set(nameof(UserId), value); }
+            get { return session(nameof(UserId)); }
+            set { session(nameof(UserId), value); }
         }
 
         /// <summary>
-        /// The session ticket; signed in while it is set.
+        /// The session ticket; signed in while it is set (this start only).
         /// </summary>
         public static string Ticket
         {
-            get { return get(nameof(Ticket), string.Empty); }
-            set { set(nameof(Ticket), value); }
+            get { return session(nameof(Ticket)); }
+            set { session(nameof(Ticket), value); }
         }
 
         public static bool IsAutenticated => !string.IsNullOrEmpty(Ticket);
