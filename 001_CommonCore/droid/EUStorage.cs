@@ -16,8 +16,7 @@ namespace Common.CoreDroid
 	{
 		private static readonly object _sync = new object();
 
-		private static string path => Path.Combine(Directory.CreateDirectory(Environment.GetEnvironmentVariable("APP_DATA_DIR")
-			?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ForumReg")).FullName, "keys.json");
+		private static string path => Path.Combine(Xamarin.Forms.Forms.DataFolder, "keys.json");
 
 		public override void Save(PrivateKey privateKey)
 		{

@@ -26,17 +26,7 @@ namespace Xamarin.Forms
 		public static event Action<Uri> UriOpened;
 
 		/// <summary>The app's private folder: APP_DATA_DIR when set, else LocalApplicationData/ForumReg.</summary>
-		public static string DataFolder
-		{
-			get
-			{
-				var dir = Environment.GetEnvironmentVariable("APP_DATA_DIR");
-				if (string.IsNullOrEmpty(dir))
-					dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ForumReg");
-				Directory.CreateDirectory(dir);
-				return dir;
-			}
-		}
+		public static string DataFolder => Plugins.Shared.DataFolder;
 
 		public static void Init(Context activity, Bundle bundle)
 		{

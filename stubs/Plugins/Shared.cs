@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace Plugins
 {
-	internal static class Shared
+	public static class Shared
 	{
 		/// <summary>APP_DATA_DIR when set, else LocalApplicationData/ForumReg; created when missing.</summary>
 		public static string DataFolder

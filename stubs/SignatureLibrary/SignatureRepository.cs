@@ -30,9 +30,7 @@ namespace SignatureLibrary
 
 		public string GetStorageDirectory()
 		{
-			var dataDir = Environment.GetEnvironmentVariable("APP_DATA_DIR")
-				?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ForumReg");
-			return Directory.CreateDirectory(Path.Combine(dataDir, "Signature")).FullName;
+			return Directory.CreateDirectory(Path.Combine(Plugins.Shared.DataFolder, "Signature")).FullName;
 		}
 
 		public bool IsPrivateKeyReaded() => _certificate != null;
