@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Common.Core;
@@ -36,8 +35,7 @@ namespace Common.CoreDroid
 
 			UserDialogs.Instance.Toast(message);
 			var folder = await DependencyService.Get<IFileSystemHelper>().GetTempFolderPath();
-			var name = Path.GetFileName(new Uri(link).LocalPath);
-			var path = await FileDownloader.DownloadFile(folder, string.IsNullOrEmpty(name) ? "update.apk" : name, link, true);
+			var path = await FileDownloader.DownloadFile(folder, "update.apk", link, true);
 			if (path != null)
 				Device.OpenUri(new Uri(path));
 		}

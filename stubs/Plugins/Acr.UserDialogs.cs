@@ -1,5 +1,6 @@
 // Stands in for Acr.UserDialogs: alerts, confirms and action sheets go through the top page's
-// DisplayAlert/DisplayActionSheet; toasts, errors and progress texts are raised on UserDialogs.Shown.
+// DisplayAlert/DisplayActionSheet; toasts, errors and progress texts are raised on UserDialogs.Shown;
+// CancelProgress presses the open progress dialog's Cancel.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -17,6 +18,12 @@ namespace Acr.UserDialogs
 
 		/// <summary>The last texts shown (at most 100).</summary>
 		public static List<string> Messages { get; } = new List<string>();
+
+		/// <summary>The open progress dialog's Cancel, when it offers one.</summary>
+		internal static Action OpenCancel;
+
+		/// <summary>Presses Cancel on the open progress dialog: it closes and runs OnCancel. Nothing when none is open.</summary>
+		public static void CancelProgress() => OpenCancel?.Invoke();
 
 		internal static void Show(string text)
 		{
@@ -84,6 +91,7 @@ namespace Acr.UserDialogs
 			private readonly ProgressDialogConfig _config;
 			private int _percentComplete;
 			private bool _isShown;
+			private Action _cancel;
 
 			public ProgressDialog(ProgressDialogConfig config) => _config = config;
 
@@ -103,10 +111,16 @@ namespace Acr.UserDialogs
 			public void Show()
 			{
 				_isShown = true;
+				UserDialogs.OpenCancel = _config.OnCancel == null ? null : _cancel ??= () => { Hide(); _config.OnCancel(); };
 				UserDialogs.Show(_config.IsDeterministic ? _config.Title + " " + _percentComplete + "%" : _config.Title);
 			}
 
-			public void Hide() => _isShown = false;
+			public void Hide()
+			{
+				_isShown = false;
+				if (UserDialogs.OpenCancel == _cancel)
+					UserDialogs.OpenCancel = null;
+			}
 		}
 	}
 }

@@ -132,7 +132,8 @@ object CheckCode(string ticket, string code, bool alternative)
 	return new { SUCCESS = true, MESSAGE = "" };
 }
 
-object Init(JsonObject p)
+// A newer version's package is made and kept as a file; a required one is fetched from the store.
+object Init(JsonObject p, HttpRequest r)
 {
 	var module = data.Modules.FirstOrDefault(m => Same(m.Name, (string)p["SYSMODULE"]));
 	var version = Ver((string)p["VERSION"]);
@@ -140,7 +141,16 @@ object Init(JsonObject p)
 		: !module.Objects.Any(o => Same(o, (string)p["SYSOBJECT"])) ? 2
 		: version < Ver(module.MinVersion) ? 4
 		: version < Ver(module.Version) ? 3 : 0;
-	return new { STATUS = status, ADDITIONAL = new Dictionary<string, string> { ["VERSION"] = module?.Version } };
+	var additional = new Dictionary<string, string> { ["VERSION"] = module?.Version };
+	if (status == 3)
+	{
+		var id = $"{module.Name}-{module.Version}";
+		files.TryAdd(id, ($"{module.Name}.apk", Encoding.UTF8.GetBytes($"{module.Name} {module.Version} package")));
+		additional["LINK"] = $"{Base(r)}/getfile.ashx?id={id}";
+	}
+	if (status == 4)
+		additional["LINK"] = $"market://details?id={p["APP_ID"]}";
+	return new { STATUS = status, ADDITIONAL = additional };
 }
 
 object Contacts(JsonObject p)
@@ -179,7 +189,7 @@ app.MapPost("/webservice.asmx/Execute", (JsonObject body, HttpRequest request) =
 		return Results.Unauthorized();
 	object reply = method switch
 	{
-		"INIT" => Init(p),
+		"INIT" => Init(p, request),
 		"LOGIN" => Login(p),
 		"LOGINALTERNATIVE" => LoginAlternative(p),
 		"CHECKTEMPPASSALT" => CheckCode((string)p["TICKET"], (string)p["TEMPPASSWORD"], true),

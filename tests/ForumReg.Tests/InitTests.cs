@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
+using Acr.UserDialogs;
 using AndroidHost;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -89,8 +92,19 @@ namespace ForumReg.Tests
 				Assert.StartsWith("market://details", Assert.Single(Opened));
 			});
 
-		/// <summary>A newer version that is not required: the update provider's download (INIT names no package here), no store, no alert.</summary>
+		/// <summary>A newer version that is not required: the update provider downloads the package INIT names and opens it; no alert, the app goes on.</summary>
 		[Fact]
-		public void NewerVersionGoesOn() => Start(Data(version: "9.0"), AssertGoesOn);
+		public void NewerVersionDownloadsTheUpdateAndGoesOn() =>
+			Start(Data(version: "9.0"), (host, server) =>
+			{
+				Assert.True(host.Pump(() => Opened.Count > 0), host.Screen());
+				var path = new Uri(Assert.Single(Opened)).LocalPath;
+				Assert.Equal(Path.Combine(Forms.DataFolder, "temp", "update.apk"), path);
+				using (var client = new HttpClient())
+					Assert.Equal(client.GetByteArrayAsync(server.BaseUrl + "/getfile.ashx?id=FORUMREG-9.0").Result, File.ReadAllBytes(path));
+				Assert.Contains(Strings.DownloadingUpdates, UserDialogs.Messages);
+				Opened.Clear();
+				AssertGoesOn(host, server);
+			});
 	}
 }

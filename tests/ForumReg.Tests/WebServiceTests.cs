@@ -111,6 +111,25 @@ namespace ForumReg.Tests
 		}
 
 		[Fact]
+		public void DownloadFile_CancelledInProgress_ReturnsNullAndCallsOnCancel()
+		{
+			var url = (string)JObject.Parse(_server.Run(() => FileUploaderPCL.UploadFile("big.bin", new byte[8 << 20])))["URL"];
+			var folder = Directory.CreateTempSubdirectory().FullName;
+			var cancelled = false;
+
+			_server.Host.Pump(() => true);
+			var download = FileDownloader.DownloadFile(folder, "big.bin", url, true, true, () => cancelled = true);
+			Assert.True(shown($"{Resources.Loading} 1%", 10000));
+			UserDialogs.CancelProgress();
+
+			Assert.True(_server.Host.Pump(() => download.IsCompleted));
+			Assert.Null(download.Result);
+			Assert.True(cancelled);
+			// A later download completes; at 100 it drops the dialog FileDownloader keeps after a cancel.
+			Assert.NotNull(_server.Run(() => FileDownloader.DownloadFile(folder, "again.bin", url, true)));
+		}
+
+		[Fact]
 		public void ChangePassword_WrongOldOrEmpty_ChangesNothing()
 		{
 			using (new ServerFixture())
