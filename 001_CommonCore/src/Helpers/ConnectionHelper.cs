@@ -49,12 +49,19 @@ namespace Common.Core.Helpers
                 return string.Empty;
             }
 
-            var service = new UriBuilder(connection.WebServiceUrl) { Scheme = "http", Host = "127.0.0.1", Port = result.LocalPort };
             connection.LocalPort = result.LocalPort;
-            connection.FullWebServiceUrl = service.Uri.ToString();
+            connection.FullWebServiceUrl = LocalServiceUrl(connection.WebServiceUrl, result.LocalPort);
             Settings.Urls = urls;
             Settings.Url = connection.FullWebServiceUrl;
             return connection.FullWebServiceUrl;
+        }
+
+        /// <summary>
+        /// The service's address through the secure connection's local port on this machine.
+        /// </summary>
+        internal static string LocalServiceUrl(string webServiceUrl, int localPort)
+        {
+            return new UriBuilder(webServiceUrl) { Scheme = "http", Host = "127.0.0.1", Port = localPort }.Uri.ToString();
         }
     }
 }

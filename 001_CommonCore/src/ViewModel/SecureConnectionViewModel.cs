@@ -134,7 +134,7 @@ namespace Common.Core.ViewModel
 		{
 			int port;
 			if (string.IsNullOrWhiteSpace(Title) || string.IsNullOrWhiteSpace(GatewayAddress) || !int.TryParse(GatewayPort, out port)
-				|| !Uri.TryCreate(WebServiceUrl, UriKind.Absolute, out var serviceUri))
+				|| !Uri.TryCreate(WebServiceUrl, UriKind.Absolute, out _))
 			{
 				UserDialogs.Instance.Toast(Properties.Resources.YouMustFillAllFields);
 				return false;
@@ -157,7 +157,7 @@ namespace Common.Core.ViewModel
 			connection.GatewayPort = port;
 			connection.WebServiceUrl = WebServiceUrl;
 			connection.LocalPort = result.LocalPort;
-			connection.FullWebServiceUrl = new UriBuilder(serviceUri) { Scheme = "http", Host = "127.0.0.1", Port = result.LocalPort }.Uri.ToString();
+			connection.FullWebServiceUrl = ConnectionHelper.LocalServiceUrl(WebServiceUrl, result.LocalPort);
 			connection.CertificationCenter = CertificationCenter;
 			connection.UseHardwareKey = Key is HardwareKey;
 			connection.HardwareKey = Key as HardwareKey;
