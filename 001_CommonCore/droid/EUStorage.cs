@@ -1,17 +1,18 @@
-// Stands in for the Android key storage behind Common.EUSign.Interfaces.IEUStorage: the keys are
-// kept per login and server in a JSON file in the app's data folder.
-[assembly: Xamarin.Forms.Dependency(typeof(Common.CoreDroid.EUStorage))]
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Common.CoreDroid;
+using Common.EUSign.Interfaces;
+using Common.EUSign.Model;
+using Newtonsoft.Json;
 
+[assembly: Xamarin.Forms.Dependency(typeof(EUStorage))]
 namespace Common.CoreDroid
 {
-	using Common.EUSign.Interfaces;
-	using Common.EUSign.Model;
-	using Newtonsoft.Json;
-	using System;
-	using System.Collections.Generic;
-	using System.IO;
-	using System.Linq;
-
+	/// <summary>
+	/// The key storage behind IEUStorage: the keys are kept per login and server in a JSON file in the app's data folder.
+	/// </summary>
 	public class EUStorage : EUStorageBase
 	{
 		private static readonly object _sync = new object();

@@ -55,8 +55,13 @@ namespace Common.Core
             MessagingCenter.Subscribe<ApplicationBase, Action<string>>(this, "ScanBarcode", (app, callback) => scanBarcode(callback), this);
         }
 
+        /// <summary>
+        /// A saved secure connection as the current address is opened first, so that INIT goes through it.
+        /// </summary>
         protected override async void OnStart()
         {
+            if (Settings.IsSecureConnection)
+                await ConnectionHelper.EstablishSecureConnection(Settings.Url);
             await InitHelper.Init();
         }
 

@@ -21,8 +21,8 @@ namespace PCLCrypto
 
 	public interface ICryptographicEngine
 	{
-		byte[] Encrypt(ICryptographicKey key, byte[] data, byte[] iv = null);
-		byte[] Decrypt(ICryptographicKey key, byte[] data, byte[] iv = null);
+		byte[] Encrypt(ICryptographicKey key, byte[] data);
+		byte[] Decrypt(ICryptographicKey key, byte[] data);
 	}
 
 	public interface IDeriveBytes
@@ -46,34 +46,34 @@ namespace PCLCrypto
 		public byte[] Key;
 	}
 
-	/// <summary>AES-CBC with PKCS7 padding; an IV left out is all zeros.</summary>
+	/// <summary>AES-CBC with PKCS7 padding and an all-zero IV.</summary>
 	internal class AesProvider : ISymmetricKeyAlgorithmProviderFactory, ISymmetricKeyAlgorithmProvider, ICryptographicEngine
 	{
 		public ISymmetricKeyAlgorithmProvider OpenAlgorithm(SymmetricAlgorithm algorithm) => this;
 
 		public ICryptographicKey CreateSymmetricKey(byte[] keyMaterial) => new AesKey { Key = (byte[])keyMaterial.Clone() };
 
-		public byte[] Encrypt(ICryptographicKey key, byte[] data, byte[] iv = null)
+		public byte[] Encrypt(ICryptographicKey key, byte[] data)
 		{
-			using (var aes = create(key, iv))
+			using (var aes = create(key))
 			using (var encryptor = aes.CreateEncryptor())
 				return encryptor.TransformFinalBlock(data, 0, data.Length);
 		}
 
-		public byte[] Decrypt(ICryptographicKey key, byte[] data, byte[] iv = null)
+		public byte[] Decrypt(ICryptographicKey key, byte[] data)
 		{
-			using (var aes = create(key, iv))
+			using (var aes = create(key))
 			using (var decryptor = aes.CreateDecryptor())
 				return decryptor.TransformFinalBlock(data, 0, data.Length);
 		}
 
-		private static Aes create(ICryptographicKey key, byte[] iv)
+		private static Aes create(ICryptographicKey key)
 		{
 			var aes = Aes.Create();
 			aes.Mode = CipherMode.CBC;
 			aes.Padding = PaddingMode.PKCS7;
 			aes.Key = ((AesKey)key).Key;
-			aes.IV = iv ?? new byte[16];
+			aes.IV = new byte[16];
 			return aes;
 		}
 	}

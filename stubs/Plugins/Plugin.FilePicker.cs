@@ -10,7 +10,6 @@ namespace Plugin.FilePicker.Abstractions
 	public class FileData
 	{
 		public string FileName { get; set; }
-		public string FilePath { get; set; }
 		public byte[] DataArray { get; set; }
 	}
 
@@ -33,7 +32,7 @@ namespace Plugin.FilePicker
 		public async Task<FileData> PickFile()
 		{
 			var path = await Shared.AskForFile("Pick a file");
-			return path == null ? null : new FileData { FileName = Path.GetFileName(path), FilePath = path, DataArray = File.ReadAllBytes(path) };
+			return path == null ? null : new FileData { FileName = Path.GetFileName(path), DataArray = File.ReadAllBytes(path) };
 		}
 	}
 }

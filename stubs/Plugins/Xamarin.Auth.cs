@@ -19,7 +19,6 @@ namespace Xamarin.Auth
 
 		/// <summary>Null when the user cancelled.</summary>
 		public AuthAccount Account { get; }
-		public bool IsAuthenticated => Account != null;
 	}
 
 	public class AuthenticatorErrorEventArgs : EventArgs

@@ -20,14 +20,12 @@ namespace ZXing.Net.Mobile.Forms
 		/// <summary>On while the page is shown.</summary>
 		public bool IsScanning { get; set; }
 
-		public bool IsAnalyzing { get; set; } = true;
-
 		public ZXingScannerPage(ZXing.Mobile.MobileBarcodeScanningOptions options = null, View customOverlay = null)
 		{
 			var scan = new Button { Text = "Scan" };
 			scan.Clicked += (s, e) =>
 			{
-				if (IsScanning && IsAnalyzing && !string.IsNullOrEmpty(_entry.Text))
+				if (IsScanning && !string.IsNullOrEmpty(_entry.Text))
 					OnScanResult?.Invoke(new Result(_entry.Text, System.Text.Encoding.UTF8.GetBytes(_entry.Text), null, BarcodeFormat.QR_CODE));
 			};
 			var layout = new StackLayout { Children = { _entry, scan } };

@@ -1,8 +1,9 @@
 // Stands in for the organisation's web service: the methods the app calls through
 // "{service}/Execute" (a JSON body {METHOD, PARAMS, TICKET}), ChangePassword, the addfile.ashx
 // upload handler, file downloads and the tracking post, answered from data.json (or the file named
-// by --data). Changed passwords, sessions, files and tracked points live in memory; the SMS and
-// e-mail codes it would send are written to the console.
+// by --data; a user's externalIds are keyed by the AUTH_TYPE they sign in with: 3 QR, 4 Google,
+// 5 Facebook). Changed passwords, sessions, files and tracked points live in memory; the SMS and
+// e-mail codes and the temporary passwords of a password recovery it would send are written to the console.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -14,6 +15,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
@@ -25,6 +27,8 @@ builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
 var app = builder.Build();
 
+// Signature sign-in takes only certificates issued by the test CA that Common.EUSign ships.
+var testCa = X509CertificateLoader.LoadCertificateFromFile(Path.Combine(AppContext.BaseDirectory, "ForumRegTestCA.cer"));
 var dataPath = app.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data.json");
 var data = JsonSerializer.Deserialize<Data>(File.ReadAllText(dataPath), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
 var people = data.Users.Concat(data.Contacts).ToList();
@@ -87,12 +91,12 @@ object LoginAlternative(JsonObject p)
 		case 6:
 			return SignatureLogin(id);
 		default:
-			user = data.Users.FirstOrDefault(u => u.ExternalIds.Contains(id));
+			user = data.Users.FirstOrDefault(u => u.ExternalIds.TryGetValue((int)p["AUTH_TYPE"], out var ids) && ids.Contains(id));
 			return user == null ? Failed("Unknown user") : Signed(user);
 	}
 }
 
-// ID is {GUID, SIGNATURE}: a detached CMS of the GUID's UTF-8 bytes, the signer's CN a user.
+// ID is {GUID, SIGNATURE}: a detached CMS of the GUID's UTF-8 bytes by a certificate of the test CA, its CN a user.
 object SignatureLogin(string id)
 {
 	try
@@ -104,6 +108,13 @@ object SignatureLogin(string id)
 		var cms = new SignedCms(new ContentInfo(Encoding.UTF8.GetBytes(guid)), true);
 		cms.Decode(Convert.FromBase64String((string)sign["SIGNATURE"]));
 		cms.CheckSignature(true);
+		using var chain = new X509Chain();
+		chain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+		chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+		chain.ChainPolicy.CustomTrustStore.Add(testCa);
+		chain.ChainPolicy.ExtraStore.AddRange(cms.Certificates);
+		if (!chain.Build(cms.SignerInfos[0].Certificate))
+			return Failed("The certificate is not issued by a known CA");
 		var name = cms.SignerInfos[0].Certificate.GetNameInfo(X509NameType.SimpleName, false);
 		var user = data.Users.FirstOrDefault(u => Same(u.Login, name) || Same(u.Name, name));
 		return user == null ? Failed($"No user for the certificate of {name}") : Signed(user);
@@ -211,9 +222,29 @@ app.MapPost("/webservice.asmx/ChangePassword", (JsonObject body) =>
 	if (me.Password != (string)body["oldPassword"])
 		return new { Success = false, FailReason = "The old password is wrong" };
 	me.Password = (string)body["newPassword"];
+	me.TempPassword = false;
 	Console.WriteLine($"Password of {me.Login} changed");
 	return new { Success = true, FailReason = (string)null };
 });
+
+// Password recovery at the link CHECKPASSRECOVERY hands out and at the recovery widget: with no login
+// a form that asks for one, with a known login a new temporary password (sign-in asks for a code, then a new password).
+async Task<IResult> Recover(HttpRequest r)
+{
+	var login = r.HasFormContentType ? (string)(await r.ReadFormAsync())["login"] : (string)r.Query["login"];
+	if (string.IsNullOrEmpty(login))
+		return Results.Content("<html><body><form method=\"post\">Login: <input name=\"login\"> <button>Recover the password</button></form></body></html>", "text/html");
+	var user = FindUser(login);
+	if (user == null)
+		return Results.Text("Unknown login", statusCode: 404);
+	user.Password = RandomNumberGenerator.GetString("abcdefghijkmnpqrstuvwxyz23456789", 8);
+	user.TempPassword = true;
+	Console.WriteLine($"Temporary password for {user.Login}: {user.Password}");
+	return Results.Text($"A temporary password is sent to {user.Login}");
+}
+
+app.MapMethods("/recovery", new[] { "GET", "POST" }, Recover);
+app.MapMethods("/widget.aspx", new[] { "GET", "POST" }, (HttpRequest r) => (string)r.Query["id"] == "LOGIN_REQUESTRECOVERPASSWORD" ? Recover(r) : Task.FromResult(Results.NotFound()));
 
 app.MapPost("/addfile.ashx", async (HttpRequest request) =>
 {
@@ -257,7 +288,7 @@ class User : Person
 {
 	public string Password { get; set; }
 	public bool TempPassword { get; set; }
-	public List<string> ExternalIds { get; set; } = new();
+	public Dictionary<int, List<string>> ExternalIds { get; set; } = new();
 }
 
 record Module(string Name, List<string> Objects, string Version, string MinVersion);

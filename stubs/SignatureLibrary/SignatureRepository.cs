@@ -18,12 +18,15 @@ namespace SignatureLibrary
 	using System.Security.Cryptography;
 	using System.Security.Cryptography.Pkcs;
 	using System.Security.Cryptography.X509Certificates;
+	using System.Threading;
 	using System.Threading.Tasks;
 
 	public class SignatureRepository : ISignatureRepository
 	{
 		private X509Certificate2 _certificate;
 		private TcpListener _listener;
+		// Ends the relayed connections when the client stops.
+		private CancellationTokenSource _relays;
 
 		// No USB device is attached here, so no token is ever plugged.
 		public event EventHandler<EventArgs> HardwareKeyPlugged { add { } remove { } }
@@ -138,7 +141,9 @@ namespace SignatureLibrary
 				var listener = new TcpListener(IPAddress.Loopback, 0);
 				listener.Start();
 				_listener = listener;
-				Task.Run(() => accept(listener, gatewayAddress, gatewayPort));
+				_relays = new CancellationTokenSource();
+				var relays = _relays.Token;
+				Task.Run(() => accept(listener, gatewayAddress, gatewayPort, relays));
 				return new ConnectionResult(((IPEndPoint)listener.LocalEndpoint).Port);
 			}
 			catch (SocketException)
@@ -155,16 +160,17 @@ namespace SignatureLibrary
 				return;
 			_listener.Stop();
 			_listener = null;
+			_relays.Cancel();
 		}
 
-		private static async Task accept(TcpListener listener, string gatewayAddress, int gatewayPort)
+		private static async Task accept(TcpListener listener, string gatewayAddress, int gatewayPort, CancellationToken relays)
 		{
 			try
 			{
 				while (true)
 				{
 					var client = await listener.AcceptTcpClientAsync();
-					_ = relay(client, gatewayAddress, gatewayPort);
+					_ = relay(client, gatewayAddress, gatewayPort, relays);
 				}
 			}
 			catch (Exception e) when (e is ObjectDisposedException || e is SocketException)
@@ -173,9 +179,10 @@ namespace SignatureLibrary
 			}
 		}
 
-		private static async Task relay(TcpClient client, string gatewayAddress, int gatewayPort)
+		private static async Task relay(TcpClient client, string gatewayAddress, int gatewayPort, CancellationToken relays)
 		{
 			using (client)
+			using (relays.Register(client.Dispose))
 			using (var gateway = new TcpClient())
 			{
 				try

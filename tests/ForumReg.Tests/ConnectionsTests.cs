@@ -53,9 +53,11 @@ namespace ForumReg.Tests
 		public void AddEditMakeCurrentDeleteScanAndKeep()
 		{
 			Settings.Urls = null;
+			Settings.RememberMe = false;
+			using (var second = new ServerFixture(ServerFixture.ShippedData.Replace("\"login\": \"user\"", "\"login\": \"other\"")))
 			using (var server = new ServerFixture())
 			{
-				string first = App.DefaultServerUrl, other = "http://example.test/a.asmx", edited = "http://example.test/b.asmx", scanned = "http://127.0.0.1:5080/scanned.asmx";
+				string first = App.DefaultServerUrl, other = "http://example.test/a.asmx", edited = "http://example.test/b.asmx", scanned = second.ServiceUrl;
 				using (var host = openConnections())
 				{
 					host.Tap("button " + Strings.AddConnection);
@@ -83,6 +85,14 @@ namespace ForumReg.Tests
 					host.Tap("button Scan");
 					Assert.True(host.Pump(() => host.Platform.TopPage?.Parent is AuthenticationPage), host.Screen());
 					Assert.True(host.WaitFor(scanned), host.Screen());
+
+					// The scanned address is the one the row signs in to.
+					tap(host, scanned, "row");
+					Assert.Null(host.Do("tab 1"));
+					host.Type("entry " + Strings.UserLogin, "other");
+					host.Type("entry " + Strings.UserPassword, "pass123");
+					host.Tap("button " + Strings.Login);
+					Assert.True(host.WaitFor($"{Strings.Welcome}, other"), host.Screen());
 					Assert.Empty(host.Looper.Crashes);
 				}
 

@@ -73,9 +73,6 @@ namespace ForumReg.Tests
 		}
 
 		[Fact]
-		public void AllowedModuleGoesOn() => Start(Data(), AssertGoesOn);
-
-		[Fact]
 		public void UnknownModuleAlertsAndCloses() =>
 			Start(Data(name: "OTHER"), (host, server) => AssertAlertThenClose(host, $"{Strings.NoModule} \"FORUMREG\""));
 

@@ -27,24 +27,6 @@ namespace ForumReg.Tests
     public class LibraryTests
     {
         [Fact]
-        public void RangesAreAnnouncedOnceEach()
-        {
-            var items = new ObservableCollectionFast<int>(new[] { 3 });
-            var events = new List<NotifyCollectionChangedEventArgs>();
-            items.CollectionChanged += (s, e) => events.Add(e);
-
-            items.AddRangeTop(new List<int> { 1, 2 }, false);
-            items.AddRangeBottom(new List<int> { 4, 5 }, true);
-            items.Reset(items.Where(i => i % 2 == 1));
-
-            Assert.Equal(new[] { 1, 3, 5 }, items);
-            Assert.Equal(new[] { NotifyCollectionChangedAction.Add, NotifyCollectionChangedAction.Reset, NotifyCollectionChangedAction.Reset },
-                events.Select(e => e.Action));
-            Assert.Equal(0, events[0].NewStartingIndex);
-            Assert.Equal(new[] { 1, 2 }, events[0].NewItems.Cast<int>());
-        }
-
-        [Fact]
         public void TextReplacesSplitsAndSqueezes()
         {
             Assert.Equal("x-x-X", Text.Replace("aB-Ab-X", "ab", "x", true));

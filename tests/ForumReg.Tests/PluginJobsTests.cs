@@ -95,7 +95,6 @@ namespace ForumReg.Tests
             using (var server = new ServerFixture())
             using (var host = AppHost.Start())
             {
-                Settings.IsLoggingEnabled = true;
                 LogHelper.WriteToLog("PluginJobs", "exported");
                 var log = CrossSimpleLogger.Current.GetAllLogContent();
                 Assert.Contains("PluginJobs: exported", log);

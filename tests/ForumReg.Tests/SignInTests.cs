@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using Acr.UserDialogs;
 using AndroidHost;
 using Common.Core.Helpers;
@@ -117,7 +120,8 @@ namespace ForumReg.Tests
 			{
 				host.Tap("button QR");
 				Assert.True(host.WaitFor("button Scan"), host.Screen());
-				host.Type("entry", "QR-NOBODY");
+				// A Google token is no QR code.
+				host.Type("entry", "google-token-user");
 				host.Tap("button Scan");
 				Assert.True(toasted(host, "Unknown user"));
 
@@ -146,14 +150,30 @@ namespace ForumReg.Tests
 			}
 		}
 
-		[Fact]
-		public void ForgotPasswordOpensTheServersLink()
+		/// <summary>The page at the server's link, or at the recovery widget when it hands none, gives a known login a temporary password.</summary>
+		[Theory]
+		[InlineData("\"/recovery\"", "/recovery")]
+		[InlineData("null", "/widget.aspx?id=LOGIN_REQUESTRECOVERPASSWORD&login=")]
+		public void ForgotPasswordGivesATemporaryPassword(string link, string opened)
 		{
-			using (var server = new ServerFixture())
+			using (var server = new ServerFixture(ServerFixture.ShippedData.Replace("\"/recovery\"", link)))
 			using (var host = openSignIn())
+			using (var browser = new HttpClient())
 			{
 				host.Tap("button " + Strings.ForgotPasswordQuestion);
-				Assert.True(host.Pump(() => Forms.OpenedUris.Contains(new Uri(server.BaseUrl + "/recovery")), 5000));
+				var page = new Uri(server.BaseUrl + opened);
+				Assert.True(host.Pump(() => Forms.OpenedUris.Contains(page), 5000));
+				Assert.Contains("name=\"login\"", browser.GetStringAsync(page).Result);
+				Func<string, HttpResponseMessage> recover = login => browser.PostAsync(page, new FormUrlEncodedContent(new Dictionary<string, string> { ["login"] = login })).Result;
+				Assert.Equal(HttpStatusCode.NotFound, recover("nobody").StatusCode);
+				Assert.True(recover("user").IsSuccessStatusCode);
+
+				var temporary = server.Output.Single(l => l.StartsWith("Temporary password for user: ")).Split(' ').Last();
+				typePassword(host, "user", temporary);
+				var sent = code(server, host, "+380501112233");
+				Assert.True(host.WaitFor("-- prompt:"), host.Screen());
+				host.Answer(sent);
+				Assert.True(host.Pump(() => host.Platform.TopPage is ChangePasswordPage), host.Screen());
 			}
 		}
 
@@ -203,22 +223,39 @@ namespace ForumReg.Tests
 		[Fact]
 		public void TemporaryPasswordThenANewOne()
 		{
+			Settings.RememberMe = false;
 			using (var server = new ServerFixture())
-			using (var host = openSignIn())
 			{
-				typePassword(host, "guard", "guard123");
-				var first = code(server, host, "+380507778899");
-				Assert.True(host.WaitFor("-- prompt:"), host.Screen());
-				host.Answer(first == "100000" ? "100001" : "100000");
-				Assert.True(toasted(host, Strings.TempPasswordIsIncorrect));
-				Assert.False(Settings.IsAutenticated);
+				using (var host = openSignIn())
+				{
+					typePassword(host, "guard", "guard123");
+					var first = code(server, host, "+380507778899");
+					Assert.True(host.WaitFor("-- prompt:"), host.Screen());
+					host.Answer(first == "100000" ? "100001" : "100000");
+					Assert.True(toasted(host, Strings.TempPasswordIsIncorrect));
+					Assert.False(Settings.IsAutenticated);
 
-				host.Tap("button " + Strings.Login);
-				var second = code(server, host, "+380507778899", 2);
-				Assert.True(host.WaitFor("-- prompt:"), host.Screen());
-				host.Answer(second);
-				Assert.True(host.Pump(() => host.Platform.TopPage is ChangePasswordPage), host.Screen());
-				Assert.True(Settings.IsAutenticated);
+					host.Tap("button " + Strings.Login);
+					var second = code(server, host, "+380507778899", 2);
+					Assert.True(host.WaitFor("-- prompt:"), host.Screen());
+					host.Answer(second);
+					Assert.True(host.Pump(() => host.Platform.TopPage is ChangePasswordPage), host.Screen());
+					Assert.True(Settings.IsAutenticated);
+
+					host.Type("entry " + Strings.OldPassword, "guard123");
+					host.Type("entry " + Strings.NewPassword, "guard456");
+					host.Type("entry " + Strings.Repeat, "guard456");
+					host.Tap("button " + Strings.Change);
+					Assert.True(toasted(host, Strings.PasswordChanged));
+				}
+
+				// The new password is no temporary one: no code is asked for.
+				using (var host = openSignIn())
+				{
+					typePassword(host, "guard", "guard456");
+					signedInAs(host, "guard");
+					Assert.Equal(2, server.Output.Count(l => l.Contains(" sent to +380507778899: ")));
+				}
 			}
 		}
 	}

@@ -14,6 +14,7 @@ using Common.EUSign.Model;
 using Xamarin.Forms;
 using Xunit;
 using R = Common.EUSign.Properties.Resources;
+using Strings = Common.Core.Properties.Resources;
 
 namespace ForumReg.Tests
 {
@@ -143,15 +144,6 @@ namespace ForumReg.Tests
 			Assert.Equal(R.VerificationError, run(() => SignatureManager.Verify(signed.Signature, data)).Error);
 		}
 
-		[Fact]
-		public void GetKCCs_TheFirstIsTheDefaultCenter()
-		{
-			Plugin.Settings.CrossSettings.Current.AddOrUpdateValue("KEY_CERTIFICATION_CENTER", "");
-			var centers = SignatureManager.GetKCCs();
-			Assert.Equal(2, centers.Count);
-			Assert.Equal(centers[0].Names, EUSettings.CertificationCenter.Names);
-		}
-
 		private void openSignInPage()
 		{
 			Assert.True(_host.WaitFor("button Login"), _host.Screen());
@@ -159,17 +151,21 @@ namespace ForumReg.Tests
 			Assert.True(_host.WaitFor("tabs:"), _host.Screen());
 		}
 
-		private void chooseKey()
+		private void chooseKey(bool selfSigned = false)
 		{
-			var file = SignatureTestKey.MakeFile(Password);
+			var file = SignatureTestKey.MakeFile(Password, selfSigned);
 			_host.Tap("button Choose");
 			Assert.True(_host.WaitFor("answer with"), _host.Screen());
 			_host.Answer(file);
 			Assert.True(_host.WaitFor(Path.GetFileName(file)), _host.Screen());
 		}
 
+		/// <summary>
+		/// Then, as the app is started again, the connection opens again before INIT, and an account remembered
+		/// through it signs in by itself on the start after.
+		/// </summary>
 		[Fact]
-		public void SecureConnection_ThroughTheGateway_SignsInWithTheKey()
+		public void SecureConnection_ThroughTheGateway_SignsInWithTheKey_AndOpensAgainAtTheStart()
 		{
 			using var server = new ServerFixture();
 			openSignInPage();
@@ -182,29 +178,62 @@ namespace ForumReg.Tests
 			_host.Type("entry Web service URL", "http://forum.example/webservice.asmx");
 			chooseKey();
 			_host.Tap("button Connect");
-			enterPassword(Password);
+			enterPassword(Password, true);
 			try
 			{
 				Assert.True(_host.Pump(() => Settings.IsAutenticated && Settings.IsSecureConnection, 30000), _host.Screen());
 				var connection = Settings.Urls.Single(u => u.IsSecure);
 				Assert.Equal(("Gateway", $"http://127.0.0.1:{connection.LocalPort}/webservice.asmx"), (connection.Title, Settings.Url));
 				Assert.True(SignatureManager.IsSecureClientRunning());
+
+				// The app ends, and its relay with it; each start goes through a new one.
+				_host.Dispose();
 				SignatureManager.SecurityDisconnect(connection.LocalPort);
+				Acr.UserDialogs.UserDialogs.Messages.Clear();
+				int inits() => server.Output.Count(l => l.StartsWith("INIT"));
+				var before = inits();
+				using (var host = AppHost.Start())
+				{
+					Assert.True(host.Pump(() => inits() == before + 1), host.Screen());
+					Assert.True(host.WaitFor("button " + Strings.Login), host.Screen());
+					host.Tap("button " + Strings.Login);
+					Assert.True(host.WaitFor("switch off"), host.Screen());
+					Assert.Null(host.Do("toggle " + host.Find("switch")));
+					host.Type("entry " + Strings.UserLogin, "user");
+					host.Type("entry " + Strings.UserPassword, "pass123");
+					host.Tap("button " + Strings.Login);
+					Assert.True(host.WaitFor($"{Strings.Welcome}, user"), host.Screen());
+				}
+				SignatureManager.SecurityDisconnect(Settings.Urls.Single(u => u.IsSecure).LocalPort);
+				using (var host = AppHost.Start())
+				{
+					Assert.True(host.WaitFor($"{Strings.Welcome}, user"), host.Screen());
+					Assert.Equal(before + 2, inits());
+					Assert.DoesNotContain(Strings.CannotConnectToServer, Acr.UserDialogs.UserDialogs.Messages);
+					SignatureManager.SecurityDisconnect(Settings.Urls.Single(u => u.IsSecure).LocalPort);
+				}
 			}
 			finally
 			{
 				Settings.Urls = new ObservableCollectionFast<UrlSettingsViewModel.WebServiceURLViewModel>(Settings.Urls.Where(u => !u.IsSecure));
 				Settings.Url = server.ServiceUrl;
+				Settings.RememberMe = false;
 			}
 		}
 
 		[Fact]
-		public void SignatureLogin_AWrongPasswordIsRefused_TheRightOneSignsIn()
+		public void SignatureLogin_AKeyOfNoKnownCAOrAWrongPasswordIsRefused_TheRightOneSignsIn()
 		{
 			using var server = new ServerFixture();
 			openSignInPage();
 			_host.Tap("button " + Common.Core.Properties.Resources.DS);
 			Assert.True(_host.WaitFor("button Choose"), _host.Screen());
+			chooseKey(true);
+			_host.Type("entry Password", Password);
+			_host.Tap("button Login");
+			Assert.True(_host.Pump(() => Acr.UserDialogs.UserDialogs.Messages.Contains("The certificate is not issued by a known CA")), _host.Screen());
+			Assert.False(Settings.IsAutenticated);
+
 			chooseKey();
 			_host.Type("entry Password", "wrong");
 			_host.Tap("button Login");

@@ -15,11 +15,11 @@ namespace Common.Core.Helpers
     public static class LoginHelper
     {
         /// <summary>
-        /// Signs in with the account saved for Settings.Url; null when none is saved.
+        /// Signs in with the account saved for Settings.ServerId; null when none is saved.
         /// </summary>
         public static async Task<LoginInfo> TryLoginFromCurrentSessionOrSecureStorage()
         {
-            Account account = Settings.Utility.FindAccountForService(Settings.Url);
+            Account account = Settings.Utility.FindAccountForService(Settings.ServerId);
             if (account == null)
                 return null;
 
@@ -36,7 +36,7 @@ namespace Common.Core.Helpers
             if (result == null || !result.Success)
                 return result;
 
-            SetSession(result.Ticket, login, result.Id);
+            SetSession(result.Ticket, login);
             // The ticket of a reply that asks for a temporary password becomes a session once the code is right.
             if (result.TempPasswordRequired && !await checkTempPassword(result.TempPasswordMessage))
             {
@@ -46,9 +46,9 @@ namespace Common.Core.Helpers
                 return result;
             }
 
-            Settings.Utility.Delete(login, url);
+            Settings.Utility.Delete(login, Settings.ServerId);
             if (remember)
-                Settings.Utility.Save(new Account { Login = login, Password = password, ServerUrl = url });
+                Settings.Utility.Save(new Account { Login = login, Password = password, ServerUrl = Settings.ServerId });
 
             if (result.NeedChangePassword || result.TempPasswordRequired)
                 gotoChangePassword();
@@ -70,7 +70,7 @@ namespace Common.Core.Helpers
                 return;
             }
 
-            SetSession(GetString(result, "TICKET"), GetString(result, "LOGIN"), GetString(result, "USERID"));
+            SetSession(GetString(result, "TICKET"), GetString(result, "LOGIN"));
             MessagingCenter.Send(ApplicationBase.Current, "AuthenticationComplete");
             ApplicationBase.Current.GotoMainPage();
         }
@@ -88,11 +88,10 @@ namespace Common.Core.Helpers
         /// <summary>
         /// Signed in while the ticket is set; the server id follows Settings.Url.
         /// </summary>
-        internal static void SetSession(string ticket, string login, string userId)
+        internal static void SetSession(string ticket, string login)
         {
             Settings.Ticket = ticket;
             Settings.UserLogin = login;
-            Settings.UserId = userId;
         }
 
         private static async Task<bool> checkTempPassword(string message)

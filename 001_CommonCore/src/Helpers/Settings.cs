@@ -25,7 +25,7 @@ namespace Common.Core.Helpers
 
         private static ObservableCollectionFast<WebServiceURLViewModel> _urls;
 
-        // The session (ticket, login, user id) lives in memory with the running application only: a new start is signed out.
+        // The session (ticket, login) lives in memory with the running application only: a new start is signed out.
         private static ApplicationBase _sessionApp;
         private static readonly Dictionary<string, string> _session = new Dictionary<string, string>();
 
@@ -101,12 +101,6 @@ namespace Common.Core.Helpers
             set { session(nameof(UserLogin), value); }
         }
 
-        public static string UserId
-        {
-            get { return session(nameof(UserId)); }
-            set { session(nameof(UserId), value); }
-        }
-
         /// <summary>
         /// The session ticket; signed in while it is set (this start only).
         /// </summary>
@@ -119,21 +113,13 @@ namespace Common.Core.Helpers
         public static bool IsAutenticated => !string.IsNullOrEmpty(Ticket);
 
         /// <summary>
-        /// The server the saved accounts and keys belong to.
+        /// The server the saved accounts and keys belong to: for a secure connection its service address, not the local port.
         /// </summary>
-        public static string ServerId => Url;
+        public static string ServerId => FindSecureConnection(Urls, Url)?.WebServiceUrl ?? Url;
 
-        public static string Culture
-        {
-            get { return get(nameof(Culture), string.IsNullOrEmpty(CultureInfo.CurrentUICulture.Name) ? "en-US" : CultureInfo.CurrentUICulture.Name); }
-            set { set(nameof(Culture), value); }
-        }
+        public static string Culture => get(nameof(Culture), string.IsNullOrEmpty(CultureInfo.CurrentUICulture.Name) ? "en-US" : CultureInfo.CurrentUICulture.Name);
 
-        public static bool IsLoggingEnabled
-        {
-            get { return get(nameof(IsLoggingEnabled), false); }
-            set { set(nameof(IsLoggingEnabled), value); }
-        }
+        public static bool IsLoggingEnabled => get(nameof(IsLoggingEnabled), true);
 
         /// <summary>
         /// True when the current address is a saved secure connection.

@@ -1,7 +1,7 @@
 namespace Common.Core.Model
 {
 	/// <summary>
-	/// A user that ChooseUsersPage offers and returns.
+	/// Пользователь, которого предлагает и возвращает ChooseUsersPage
 	/// </summary>
 	public class User
 	{
@@ -10,7 +10,7 @@ namespace Common.Core.Model
 		public string Name { get; set; }
 
 		/// <summary>
-		/// The picture; empty shows the initials.
+		/// Фотография; если пусто, показываются инициалы
 		/// </summary>
 		public string PhotoUrl { get; set; }
 	}

@@ -127,7 +127,7 @@ namespace Common.Core.ViewModel
 				return;
 			}
 
-			LoginHelper.SetSession(LoginHelper.GetString(result, "TICKET"), LoginHelper.GetString(result, "LOGIN"), LoginHelper.GetString(result, "USERID"));
+			LoginHelper.SetSession(LoginHelper.GetString(result, "TICKET"), LoginHelper.GetString(result, "LOGIN"));
 			MessagingCenter.Send(ApplicationBase.Current, "AuthenticatedByTempPass");
 		}
 	}

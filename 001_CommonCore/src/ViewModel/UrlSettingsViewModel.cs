@@ -153,7 +153,7 @@ namespace Common.Core.ViewModel
                                                                                                                 return;
                                                                                                             }
                                                                                                             WebServiceUrl
-                                                                                                                = result;
+                                                                                                                = FullWebServiceUrl = result;
                                                                                                         }));
                                                                 Settings.ReScan = reScan;
                                                             }));
