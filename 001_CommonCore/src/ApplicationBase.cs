@@ -1,5 +1,6 @@
 using System;
 using System.Net.NetworkInformation;
+using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Common.Core.Helpers;
 using Common.Core.View;
@@ -56,12 +57,17 @@ namespace Common.Core
         }
 
         /// <summary>
+        /// The secure connection the start is opening; the silent sign-in waits for it.
+        /// </summary>
+        internal static Task StartingConnection { get; private set; } = Task.CompletedTask;
+
+        /// <summary>
         /// A saved secure connection as the current address is opened first, so that INIT goes through it.
         /// </summary>
         protected override async void OnStart()
         {
             if (Settings.IsSecureConnection)
-                await ConnectionHelper.EstablishSecureConnection(Settings.Url);
+                await (StartingConnection = ConnectionHelper.EstablishSecureConnection(Settings.Url));
             await InitHelper.Init();
         }
 

@@ -36,7 +36,7 @@ namespace ForumReg.Tests
 			return what == "row" ? lines.Take(at).Last(l => l.Contains("] row")) : lines.Skip(at).First(l => l.Contains("] " + what));
 		}
 
-		private static void tap(AppHost host, string url, string what)
+		internal static void tap(AppHost host, string url, string what)
 		{
 			var target = line(host, url, what);
 			Assert.Null(host.Do("tap " + target.Substring(1, target.IndexOf(']') - 1)));

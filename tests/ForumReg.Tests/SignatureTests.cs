@@ -26,7 +26,7 @@ namespace ForumReg.Tests
 	public class SignatureTests : IDisposable
 	{
 		private const string Password = "secret1";
-		private readonly AppHost _host;
+		private AppHost _host;
 		private readonly string _login = "user" + Guid.NewGuid().ToString("N");
 		private readonly byte[] _key = SignatureTestKey.Make(Password);
 
@@ -161,8 +161,9 @@ namespace ForumReg.Tests
 		}
 
 		/// <summary>
-		/// Then, as the app is started again, the connection opens again before INIT, and an account remembered
-		/// through it signs in by itself on the start after.
+		/// Then, as the app is started again, the connection opens again before INIT once the key's password
+		/// is given, an account remembered through it signs in by itself on the start after, and tapping the
+		/// secure row on the sign-in page fills in its login.
 		/// </summary>
 		[Fact]
 		public void SecureConnection_ThroughTheGateway_SignsInWithTheKey_AndOpensAgainAtTheStart()
@@ -178,7 +179,7 @@ namespace ForumReg.Tests
 			_host.Type("entry Web service URL", "http://forum.example/webservice.asmx");
 			chooseKey();
 			_host.Tap("button Connect");
-			enterPassword(Password, true);
+			enterPassword(Password);
 			try
 			{
 				Assert.True(_host.Pump(() => Settings.IsAutenticated && Settings.IsSecureConnection, 30000), _host.Screen());
@@ -186,32 +187,45 @@ namespace ForumReg.Tests
 				Assert.Equal(("Gateway", $"http://127.0.0.1:{connection.LocalPort}/webservice.asmx"), (connection.Title, Settings.Url));
 				Assert.True(SignatureManager.IsSecureClientRunning());
 
-				// The app ends, and its relay with it; each start goes through a new one.
-				_host.Dispose();
-				SignatureManager.SecurityDisconnect(connection.LocalPort);
+				// The app ends, and its relay and open key with it; each start goes through a new one.
+				void restart()
+				{
+					_host.Dispose();
+					SignatureManager.SecurityDisconnect(Settings.Urls.Single(u => u.IsSecure).LocalPort);
+					SignatureManager.ResetPrivateKey();
+					_host = AppHost.Start();
+					// The user answers the key's password once the welcome page has loaded.
+					Assert.True(_host.WaitFor("button OK"), _host.Screen());
+					_host.Pump(2000);
+					enterPassword(Password);
+				}
 				Acr.UserDialogs.UserDialogs.Messages.Clear();
 				int inits() => server.Output.Count(l => l.StartsWith("INIT"));
 				var before = inits();
-				using (var host = AppHost.Start())
-				{
-					Assert.True(host.Pump(() => inits() == before + 1), host.Screen());
-					Assert.True(host.WaitFor("button " + Strings.Login), host.Screen());
-					host.Tap("button " + Strings.Login);
-					Assert.True(host.WaitFor("switch off"), host.Screen());
-					Assert.Null(host.Do("toggle " + host.Find("switch")));
-					host.Type("entry " + Strings.UserLogin, "user");
-					host.Type("entry " + Strings.UserPassword, "pass123");
-					host.Tap("button " + Strings.Login);
-					Assert.True(host.WaitFor($"{Strings.Welcome}, user"), host.Screen());
-				}
+				restart();
+				Assert.True(_host.Pump(() => inits() == before + 1), _host.Screen());
+				openSignInPage();
+				Assert.True(_host.WaitFor("switch off"), _host.Screen());
+				Assert.Null(_host.Do("toggle " + _host.Find("switch")));
+				_host.Type("entry " + Strings.UserLogin, "user");
+				_host.Type("entry " + Strings.UserPassword, "pass123");
+				_host.Tap("button " + Strings.Login);
+				Assert.True(_host.WaitFor($"{Strings.Welcome}, user"), _host.Screen());
+
+				restart();
+				Assert.True(_host.WaitFor($"{Strings.Welcome}, user"), _host.Screen());
+				Assert.Equal(before + 2, inits());
+				Assert.DoesNotContain(Strings.CannotConnectToServer, Acr.UserDialogs.UserDialogs.Messages);
+
+				Settings.RememberMe = false;
+				restart();
+				openSignInPage();
+				Assert.Null(_host.Do("tab 2"));
+				ConnectionsTests.tap(_host, "http://forum.example/webservice.asmx", "row");
+				Assert.Null(_host.Do("tab 1"));
+				Assert.True(_host.WaitFor($"entry {Strings.UserLogin}: user"), _host.Screen());
+				_host.Dispose();
 				SignatureManager.SecurityDisconnect(Settings.Urls.Single(u => u.IsSecure).LocalPort);
-				using (var host = AppHost.Start())
-				{
-					Assert.True(host.WaitFor($"{Strings.Welcome}, user"), host.Screen());
-					Assert.Equal(before + 2, inits());
-					Assert.DoesNotContain(Strings.CannotConnectToServer, Acr.UserDialogs.UserDialogs.Messages);
-					SignatureManager.SecurityDisconnect(Settings.Urls.Single(u => u.IsSecure).LocalPort);
-				}
 			}
 			finally
 			{

@@ -15,10 +15,11 @@ namespace Common.Core.Helpers
     public static class LoginHelper
     {
         /// <summary>
-        /// Signs in with the account saved for Settings.ServerId; null when none is saved.
+        /// Signs in with the account saved for Settings.ServerId, once the start's secure connection is open; null when none is saved.
         /// </summary>
         public static async Task<LoginInfo> TryLoginFromCurrentSessionOrSecureStorage()
         {
+            await ApplicationBase.StartingConnection;
             Account account = Settings.Utility.FindAccountForService(Settings.ServerId);
             if (account == null)
                 return null;

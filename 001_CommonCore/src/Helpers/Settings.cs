@@ -162,9 +162,11 @@ namespace Common.Core.Helpers
 
             /// <summary>
             /// The account saved last for the server, its password decrypted; null when none.
+            /// A secure connection's local or service address finds the account saved under its service address.
             /// </summary>
             public static Account FindAccountForService(string url)
             {
+                url = FindSecureConnection(Urls, url)?.WebServiceUrl ?? url;
                 var account = load().LastOrDefault(a => a.ServerUrl == url);
                 if (account != null)
                     account.Password = Crypt.Decrypt(account.Password, cryptKey(account));
