@@ -414,7 +414,7 @@ namespace Common.EUSign
 				// Existing files are kept, so only certificates missing from storage are copied.
 				if (file != null) continue;
 
-				Stream certificateStream = assembly.GetManifestResourceStream(assetsFileId);
+				using Stream certificateStream = assembly.GetManifestResourceStream(assetsFileId);
 				await createFile(certificateName, certificateStream, storageDir);
 			}
 		}

@@ -56,6 +56,7 @@ namespace ForumReg.Tests
             Assert.Equal(new Dictionary<string, string> { { "a", "1" }, { "b", "x&y" }, { "c", "d=e" }, { "f", "Я" } }, query);
             Assert.Equal("a=1&b=x&y&c=d=e&f=Я", query.ToString());
             Assert.Empty(HttpUtility.ParseQueryString("?"));
+            Assert.Equal(new Dictionary<string, string> { { "a", "2" } }, HttpUtility.ParseQueryString("a=1&flag&a=2&"));
             Assert.Throws<ArgumentNullException>(() => HttpUtility.ParseQueryString(null));
         }
 
@@ -254,6 +255,14 @@ namespace ForumReg.Tests
             public string Exec(string text) => Regex.Replace(text, "(?<![\"'>])(https?://[^\\s<\"']+)", "<a href=\"$1\">$1</a>");
         }
 
+        class Tap : System.Windows.Input.ICommand
+        {
+            public int Taps;
+            public event EventHandler CanExecuteChanged;
+            public bool CanExecute(object parameter) => true;
+            public void Execute(object parameter) => Taps++;
+        }
+
         [Fact]
         public void ControlsFollowTheirValues()
         {
@@ -269,6 +278,10 @@ namespace ForumReg.Tests
                 avatar.ImageCode = "photo.jpg";
                 Assert.False(label.IsVisible);
                 Assert.IsType<CircleTransformation>(image.Transformations.Single());
+                var tap = new Tap();
+                avatar.TapCommand = tap;
+                ((TapGestureRecognizer)image.GestureRecognizers.Single()).SendTapped(image);
+                Assert.Equal(1, tap.Taps);
 
                 var badge = new BadgeView { Text = "123", BadgeColor = Color.Blue };
                 Assert.Equal(16 * 1.66, badge.WidthRequest, 3);
@@ -309,6 +322,10 @@ namespace ForumReg.Tests
                 Assert.Equal("a0,b", shown());
                 items.AddRangeBottom(new List<string> { "c", "d" }, true);
                 Assert.Equal("a0,b,c,d", shown());
+
+                list.ItemsSource = new ObservableCollectionFast<string> { "x" };
+                items.Add("e");
+                Assert.Equal("x", shown());
             }
         }
 

@@ -144,6 +144,10 @@ namespace ForumReg.Tests
 			Assert.Equal(R.VerificationError, run(() => SignatureManager.Verify(signed.Signature, data)).Error);
 		}
 
+		/// <summary>The pages that listen for hardware keys being plugged in.</summary>
+		private static int keyListeners() => ((Delegate)typeof(SignatureManager).GetField(nameof(SignatureManager.HardwareKeysChanged),
+			System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null))?.GetInvocationList().Length ?? 0;
+
 		private void openSignInPage()
 		{
 			Assert.True(_host.WaitFor("button Login"), _host.Screen());
@@ -169,6 +173,7 @@ namespace ForumReg.Tests
 		public void SecureConnection_ThroughTheGateway_SignsInWithTheKey_AndOpensAgainAtTheStart()
 		{
 			using var server = new ServerFixture();
+			var listeners = keyListeners();
 			openSignInPage();
 			Assert.Null(_host.Do("tab 2"));
 			_host.Tap("Add secure connection");
@@ -186,6 +191,7 @@ namespace ForumReg.Tests
 				var connection = Settings.Urls.Single(u => u.IsSecure);
 				Assert.Equal(("Gateway", $"http://127.0.0.1:{connection.LocalPort}/webservice.asmx"), (connection.Title, Settings.Url));
 				Assert.True(SignatureManager.IsSecureClientRunning());
+				Assert.Equal(listeners, keyListeners());
 
 				// The app ends, and its relay and open key with it; each start goes through a new one.
 				void restart()
@@ -239,6 +245,7 @@ namespace ForumReg.Tests
 		public void SignatureLogin_AKeyOfNoKnownCAOrAWrongPasswordIsRefused_TheRightOneSignsIn()
 		{
 			using var server = new ServerFixture();
+			var listeners = keyListeners();
 			openSignInPage();
 			_host.Tap("button " + Common.Core.Properties.Resources.DS);
 			Assert.True(_host.WaitFor("button Choose"), _host.Screen());
@@ -256,6 +263,7 @@ namespace ForumReg.Tests
 			_host.Type("entry Password", Password);
 			Assert.Null(_host.Do("enter " + _host.Find("entry Password")));
 			Assert.True(_host.Pump(() => Settings.IsAutenticated && Settings.UserLogin == "user", 30000), _host.Screen());
+			Assert.True(_host.Pump(() => keyListeners() == listeners), _host.Screen());
 		}
 	}
 }

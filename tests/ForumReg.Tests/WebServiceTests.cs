@@ -125,8 +125,11 @@ namespace ForumReg.Tests
 			Assert.True(_server.Host.Pump(() => download.IsCompleted));
 			Assert.Null(download.Result);
 			Assert.True(cancelled);
-			// A later download completes; at 100 it drops the dialog FileDownloader keeps after a cancel.
+			// The cancel closed the dialog: a later download shows its own.
+			lock (UserDialogs.Messages)
+				UserDialogs.Messages.Clear();
 			Assert.NotNull(_server.Run(() => FileDownloader.DownloadFile(folder, "again.bin", url, true)));
+			Assert.True(shown($"{Resources.Loading} 100%"));
 		}
 
 		[Fact]

@@ -155,13 +155,13 @@ namespace Common.Core.Controls
                         list.Clear();
                         list.Add(new TapGestureRecognizer()
                         {
-                            Command = (Command)newValue
+                            Command = (ICommand)newValue
                         });
                         var listText = control._label.GestureRecognizers;
                         listText.Clear();
                         listText.Add(new TapGestureRecognizer()
                         {
-                            Command = (Command)newValue
+                            Command = (ICommand)newValue
                         });
                     }
                 }

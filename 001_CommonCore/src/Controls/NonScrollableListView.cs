@@ -69,6 +69,11 @@ namespace Common.Core.Controls
         /// </summary>
         private readonly Dictionary<object, Xamarin.Forms.View> _views = new Dictionary<object, Xamarin.Forms.View>();
 
+        /// <summary>
+        /// The handler on the current observable source, removed when the source is replaced.
+        /// </summary>
+        private NotifyCollectionChangedEventHandler _collectionChanged;
+
         public NonScrollableListView()
         {
             // Orientation and VerticalOptions hold their defaults at this point. Later orientation
@@ -96,6 +101,8 @@ namespace Common.Core.Controls
             // stack empty.
             stack.Children.Clear();
             listView._views.Clear();
+            if (oldValue is INotifyCollectionChanged oldCollection)
+                oldCollection.CollectionChanged -= listView._collectionChanged;
 
             var enumerable = newValue as IList;
             if (enumerable == null)
@@ -122,7 +129,7 @@ namespace Common.Core.Controls
         {
             var stack = listView._stack;
 
-            observableCollection.CollectionChanged += (sender, args) =>
+            observableCollection.CollectionChanged += listView._collectionChanged = (sender, args) =>
             {
                 IList newItems = args.NewItems ?? new List<object>();
                 IList oldItems = args.OldItems ?? new List<object>();

@@ -18,7 +18,7 @@ namespace Common.Core.Helpers
     {
         /// <summary>
         /// Created by the first progress report of a download and cleared once a report reaches
-        /// 100, so the next download opens a new one.
+        /// 100 or the download fails, so the next download opens a new one.
         /// </summary>
         private static IProgressDialog _progressDialog { get; set; }
 
@@ -27,7 +27,7 @@ namespace Common.Core.Helpers
         /// included. A non-success HTTP status does not throw, so the file is left empty and its
         /// path returned.
         /// </summary>
-        public static async Task<string> DownloadFile(IFolder folder, string name, string url, bool showProgress, bool cancelable, Action onCancel)
+        public static async Task<string> DownloadFile(IFolder folder, string name, string url, bool showProgress, bool cancelable, Action onCancel, bool useFastHttpClient = false)
         {
             var cancellationToken = new System.Threading.CancellationTokenSource();
             Progress<double> progress = null;
@@ -81,13 +81,19 @@ namespace Common.Core.Helpers
                 file = await folder.CreateFileAsync(name, CreationCollisionOption.ReplaceExisting);
                 using (var fileHandler = await file.OpenAsync(FileAccess.ReadAndWrite))
                 {
-                    await downloadFileAsync(url, fileHandler, progress, cancellationToken.Token);
+                    await downloadFileAsync(url, fileHandler, progress, cancellationToken.Token, useFastHttpClient);
                 }
                 LogHelper.WriteToLog("DownloadFile", "Loading finished", "Success");
             }
             catch (Exception ex)
             {
                 LogHelper.WriteToLog("DownloadFile", "Loading finished - Fail", ex.Message);
+                // A failed or cancelled download closes its dialog, so the next one opens a new one.
+                if (showProgress)
+                {
+                    _progressDialog?.Hide();
+                    _progressDialog = null;
+                }
                 return null;
             }
             return file.Path;
@@ -97,15 +103,15 @@ namespace Common.Core.Helpers
         public static async Task<string> DownloadFile(string folderPath, string name, string url, bool showProgress = false, bool cancelable = false, Action onCancel = null, bool useFastHttpClient = false)
         {
             var folder = await FileSystem.Current.GetFolderFromPathAsync(folderPath);
-            return await DownloadFile(folder, name, url, showProgress, cancelable, onCancel);
+            return await DownloadFile(folder, name, url, showProgress, cancelable, onCancel, useFastHttpClient);
         }
 
-        private static async Task downloadFileAsync(string url, System.IO.Stream fileHandler, IProgress<double> progress, System.Threading.CancellationToken token)
+        private static async Task downloadFileAsync(string url, System.IO.Stream fileHandler, IProgress<double> progress, System.Threading.CancellationToken token, bool useFastHttpClient)
         {
            
                     // ResponseHeadersRead lets the body be read in chunks, so progress follows the
                     // copy instead of waiting for the full response.
-                    var response = await HttpClientHelper.GetHttpClient(true).GetAsync(url, HttpCompletionOption.ResponseHeadersRead, token);
+                    using var response = await HttpClientHelper.GetHttpClient(!useFastHttpClient).GetAsync(url, HttpCompletionOption.ResponseHeadersRead, token);
                         if (!response.IsSuccessStatusCode)
                             return;
 

@@ -27,7 +27,7 @@ namespace Common.Core.Helpers
             // Android or iOS. The flag is read once, so changing it later leaves these clients as
             // built.
             return (ApplicationBase.Current.UseNativeHttpClient && (Device.RuntimePlatform == "Android" || Device.RuntimePlatform == "iOS"))
-                ? new HttpClient(new NativeMessageHandler() { Timeout = System.TimeSpan.FromSeconds(timeout) })
+                ? new HttpClient(new NativeMessageHandler() { Timeout = System.TimeSpan.FromSeconds(timeout) }) { Timeout = System.TimeSpan.FromSeconds(timeout) }
                 : new HttpClient() { Timeout = System.TimeSpan.FromSeconds(timeout) };
         }
     }

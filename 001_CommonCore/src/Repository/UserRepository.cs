@@ -20,7 +20,7 @@ namespace Common.Core.Repository
             }
             up = await WebServiceHelper.Execute<UserParameters>("MP.USERPARAM", new { LOGIN = login });
             // A null result is cached as well. A null login throws in TryGetValue.
-            _cache.Add(login, up);
+            _cache[login] = up;
             return up;
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace Common.Core.Tools
@@ -51,7 +52,8 @@ namespace Common.Core.Tools
             // Entities are decoded only after the tags are removed, so a decoded '<' is never
             // taken for a tag. This runs before the &nbsp; step below, so a tab sequence becomes a
             // tab and not two spaces.
-            foreach (var pair in _entities)
+            // In reverse order, so "&amp;" is decoded last and its result is not decoded again.
+            foreach (var pair in _entities.Reverse())
                 body = body.Replace(pair.Value, pair.Key.ToString());
 
             body = body.Replace(HtmlSpace, " ");

@@ -96,7 +96,10 @@ namespace Common.Core.Tools
                 // and not two pairs.
                 var value = System.Net.WebUtility.UrlDecode(decoded.Substring(valuePos, valueEnd - valuePos));
 
-                result.Add(name, value);
+                // A pair without a name (no '=', or after a trailing '&') is skipped; a repeated name keeps
+                // its last value.
+                if (name != null)
+                    result[name] = value;
                 // namePos is -1 only after the last pair, which has no trailing '&'.
                 if (namePos == -1)
                     break;

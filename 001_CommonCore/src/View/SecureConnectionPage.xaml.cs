@@ -17,11 +17,6 @@ namespace Common.Core.View
 		{
 			InitializeComponent();
 			Title = Properties.Resources.SecureConnection;
-			if (Device.RuntimePlatform == Device.Android)
-			{
-				// Hardware key change notifications are handled only on Android.
-				SignatureManager.HardwareKeysChanged += onHardwareKeysChanged;
-			}
 			centerPicker.SelectedIndexChanged += onCenterChanged;
 			pkPicker.SelectedIndexChanged += onKeyChanged;
 			ViewModel.SignedIn += (sender, args) =>
@@ -38,6 +33,22 @@ namespace Common.Core.View
 			// Setting SelectedIndex raises onCenterChanged, which copies the matching center into
 			// the view model, so FillData must run first.
 			centerPicker.SelectedIndex = ViewModel.GetCurrentCenterIndex ();
+		}
+
+		protected override void OnAppearing ()
+		{
+			base.OnAppearing ();
+			if (Device.RuntimePlatform == Device.Android)
+			{
+				// Hardware key change notifications are handled only on Android, while the page is shown.
+				SignatureManager.HardwareKeysChanged += onHardwareKeysChanged;
+			}
+		}
+
+		protected override void OnDisappearing ()
+		{
+			base.OnDisappearing ();
+			SignatureManager.HardwareKeysChanged -= onHardwareKeysChanged;
 		}
 
 		void onHardwareKeyOnToggled (object sender, ToggledEventArgs e)
@@ -95,6 +106,7 @@ namespace Common.Core.View
 			var keys = await SignatureManager.GetHardwareKeys().ExecuteWithLoading(Properties.Resources.ReadingHardwareKeys);
 			if (keys == null || keys.Count == 0)
 			{
+				ViewModel.Key = null;
 				ViewModel.KeyName = Properties.Resources.Key + " " + Properties.Resources.NotSpecifiedLower;
 				return;
 			}

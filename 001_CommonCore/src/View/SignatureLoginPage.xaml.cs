@@ -27,13 +27,6 @@ namespace Common.Core.View
             InitializeComponent();
             Title = $"{Properties.Resources.SignInBy} {Properties.Resources.DS}";
             
-            if (Device.RuntimePlatform == Device.Android)
-            {
-                // Hardware key change notifications are subscribed only on Android and never
-                // unsubscribed here.
-                SignatureManager.HardwareKeysChanged += onHardwareKeysChanged;
-            }
-            
             centerPicker.SelectedIndexChanged += onCenterChanged;
             pkPicker.SelectedIndexChanged += onKeyChanged;
             
@@ -45,6 +38,23 @@ namespace Common.Core.View
                 MessagingCenter.Send(ApplicationBase.Current, "AuthenticationComplete");
                 ApplicationBase.Current.GotoMainPage();
             };
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (Device.RuntimePlatform == Device.Android)
+            {
+                // Hardware key change notifications are subscribed only on Android, while the page
+                // is shown.
+                SignatureManager.HardwareKeysChanged += onHardwareKeysChanged;
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            SignatureManager.HardwareKeysChanged -= onHardwareKeysChanged;
         }
 
         void onHardwareKeyOnToggled(object sender, ToggledEventArgs e)
@@ -115,9 +125,10 @@ namespace Common.Core.View
         {
             var hardwareKeys =
                 await SignatureManager.GetHardwareKeys().ExecuteWithLoading(Properties.Resources.ReadingHardwareKeys);
-            // Null or empty results only reset the label; a previously set Key is kept.
+            // Null or empty results clear the key and reset the label.
             if (hardwareKeys == null || hardwareKeys.Count == 0)
             {
+                ViewModel.Key = null;
                 ViewModel.KeyName = Properties.Resources.Key + " " + Properties.Resources.NotSpecifiedLower;
             }
             else

@@ -25,12 +25,12 @@ namespace Common.EUSign.View
 
 		/// <summary>
 		/// The back button also cancels and still raises PasswordSet, so the awaiting task
-		/// completes.
+		/// completes. The popup is closed here, so the press is reported as handled.
 		/// </summary>
 		protected override bool OnBackButtonPressed()
 		{
 			onPasswordSet();
-			return base.OnBackButtonPressed();
+			return true;
 		}
 
 		public void onOkTapped(object sender, EventArgs e)
