@@ -344,7 +344,7 @@ namespace ForumReg.Tests
                 Subscriber first = new Subscriber(), second = new Subscriber(), third = new Subscriber();
                 navigation.SmartPush(first);
                 navigation.SmartPush(new Subscriber());
-                host.Pump(600);
+                host.Pump(1000);
                 navigation.SmartPush(second);
                 host.Pump(600);
                 Assert.Equal(3, navigation.NavigationStack.Count);
@@ -360,7 +360,7 @@ namespace ForumReg.Tests
                 host.Platform.Application.MainPage = menu;
                 settle(host);
                 menu.NavigateToPage(new Subscriber());
-                host.Pump(600);
+                host.Pump(1000);
                 menu.NavigateToPage(new Subscriber());
                 host.Pump(600);
                 Assert.Equal((2, false), (menu.Detail.Navigation.NavigationStack.Count, menu.IsPresented));
