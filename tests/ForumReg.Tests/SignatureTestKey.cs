@@ -14,7 +14,7 @@ namespace ForumReg.Tests
 		/// <param name="selfSigned">A key for "admin" that signs its own certificate, issued by no CA.</param>
 		public static byte[] Make(string password, bool selfSigned = false)
 		{
-			using (var ca = X509Certificate2.CreateFromPemFile(Path.Combine(ServerFixture.RepoRoot, "002_CommonEUSign/Assets/eds_certificates/ForumRegTestCA.cer"),
+			using (var ca = X509Certificate2.CreateFromPemFile(Path.Combine(ServerFixture.RepoRoot, "Common.EUSign/Assets/eds_certificates/ForumRegTestCA.cer"),
 				Path.Combine(ServerFixture.RepoRoot, "tests/ForumReg.Tests/SignatureTestCA.key")))
 			using (var rsa = RSA.Create(2048))
 			{
