@@ -34,7 +34,7 @@ namespace Common.Core
         public virtual bool UseNativeHttpClient => false;
         public virtual bool IgnoreGlobalVersionCheck => false;
         public virtual bool ShowAddUrlButton => false;
-        public virtual bool СheckNetworkStatusSwitch => false;
+        public virtual bool CheckNetworkStatusSwitch => false;
         public virtual bool AllowForgotPassword => false;
         public virtual bool AllowSmsAuth => false;
         public virtual bool AllowEmailAuth => false;

@@ -22,7 +22,7 @@ namespace ForumReg.Droid
 		public override Color MainAppColor => Color.FromHex("#1565C0");
 
 		public override bool ShowAddUrlButton => true;
-		public override bool СheckNetworkStatusSwitch => true;
+		public override bool CheckNetworkStatusSwitch => true;
 		public override bool AllowForgotPassword => true;
 		public override bool AllowSmsAuth => true;
 		public override bool AllowEmailAuth => true;

@@ -5,7 +5,7 @@ namespace Common.Core.Tools
 {
     public class ColorService
     {
-        private static readonly List<string> _сolors = new List<string>
+        private static readonly List<string> _colors = new List<string>
         {
             "#80D066",
             "#ECD074",
@@ -20,7 +20,7 @@ namespace Common.Core.Tools
 
         public static string ChooseAvatarColor()
         {
-            return _сolors[_randomizer.Next(_сolors.Count)];
+            return _colors[_randomizer.Next(_colors.Count)];
         }
     }
 }

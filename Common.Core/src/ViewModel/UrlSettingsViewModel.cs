@@ -28,7 +28,7 @@ namespace Common.Core.ViewModel
 
         public virtual bool IsAddConnectionVisible => ApplicationBase.Current.ShowAddUrlButton;
 
-        public bool IsCheckNetworkVisible => ApplicationBase.Current.СheckNetworkStatusSwitch;
+        public bool IsCheckNetworkVisible => ApplicationBase.Current.CheckNetworkStatusSwitch;
 
         public bool NeedCheckNetworkStatus
         {
