@@ -117,13 +117,11 @@ namespace Common.Core.Tools
         public static string HtmlBody2FormatedText(string html, bool keepTags)
         {
             string result;
-            int start, end, tempEnd, tempStart;
-            if (findBody(html, out start, out end, out tempEnd, out tempStart))
+            int openStart, openEnd, closeStart, closeEnd;
+            if (findBody(html, out openStart, out openEnd, out closeStart, out closeEnd))
             {
-                // end is the end of the opening tag and tempEnd is the start of the closing tag,
-                // so only the inner body is kept. If the closing tag comes first, the result is
-                // empty.
-                result = tempEnd - end > 0 ? html.Substring(end, tempEnd - end) : "";
+                // Only the inner body is kept. If the closing tag comes first, the result is empty.
+                result = closeStart - openEnd > 0 ? html.Substring(openEnd, closeStart - openEnd) : "";
             }
             else
             {
@@ -187,7 +185,7 @@ namespace Common.Core.Tools
         public static string SpaceToNbsp(string text)
         {
             // The capacity of 1.5 times the length leaves room for the &nbsp; expansions.
-            var result = new List<char>(text.Length * 3 / 2) { Capacity = text.Length * 3 / 2 };
+            var result = new List<char>(text.Length * 3 / 2);
             bool readingTag = false;
             int tcharCount = 0;
             for (int i = 0; i < text.Length; i++)
