@@ -117,7 +117,7 @@ namespace Common.EUSign
 				if (!passwordResult.IsSet)
 					return passwordResult.ErrorResult;
 
-				return await sign(fileBytes, hardwareKey, passwordResult.Password); ;
+				return await sign(fileBytes, hardwareKey, passwordResult.Password);
 			}
 		}
 		#endregion
@@ -144,7 +144,7 @@ namespace Common.EUSign
 		/// </summary>
 		public static List<KCC> GetKCCs()
 		{
-			List<KCC> res = new List<KCC>();
+			List<KCC> res;
 
 			var assembly = typeof(SignatureManager).GetTypeInfo().Assembly;
 			using (var stream = new StreamReader(assembly.GetManifestResourceStream(_centersFolderId + ".CAs.json")))

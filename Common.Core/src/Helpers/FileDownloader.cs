@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Microsoft;
 using PCLStorage;
 using Common.Core.Properties;
 
@@ -142,9 +141,6 @@ namespace Common.Core.Helpers
                                 }
                                 else
                                 {
-                                    var data = new byte[read];
-                                    buffer.ToList().CopyTo(0, data, 0, read);
-
                                     await fileHandler.WriteAsync(buffer, 0, read);
 
                                     totalRead += read;

@@ -421,8 +421,7 @@ namespace Common.Core.ViewModel
 			// handling can reach it.
 			AuthenticationState.Authenticator = authenticator;
 
-			var p = new OAuthLoginPresenter();
-			p.Login(authenticator);
+			new OAuthLoginPresenter().Login(authenticator);
 		}
 
 		private OAuth2Authenticator createGoogleAuthenticator()
@@ -431,7 +430,7 @@ namespace Common.Core.ViewModel
 			// Other platforms use the reversed client-id scheme with native UI.
 			if (Device.RuntimePlatform == Device.UWP)
 			{
-				var authenticator = new OAuth2Authenticator(
+				return new OAuth2Authenticator(
 					"YOUR_GOOGLE_CLIENT_ID.apps.googleusercontent.com",
 					null,
 					"https://www.googleapis.com/auth/userinfo.email",
@@ -443,11 +442,10 @@ namespace Common.Core.ViewModel
 				{
 					AllowCancel = true
 				};
-				return authenticator;
 			}
 			else
 			{
-				var authenticator = new OAuth2Authenticator(
+				return new OAuth2Authenticator(
 					"YOUR_GOOGLE_CLIENT_ID.apps.googleusercontent.com",
 					null,
 					"https://www.googleapis.com/auth/userinfo.email",
@@ -459,7 +457,6 @@ namespace Common.Core.ViewModel
 				{
 					AllowCancel = true
 				};
-				return authenticator;
 			}
 		}
 

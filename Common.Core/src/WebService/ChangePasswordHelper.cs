@@ -110,7 +110,6 @@ namespace Common.Core.WebService
                     return responseStr;
 
                 trys++;
-                responseStr = null;
             }
 
             return String.Empty;

@@ -57,8 +57,7 @@ namespace Common.EUSign.Helpers
 
                 if (!string.IsNullOrWhiteSpace(value))
                 {
-                    return value.ToString();
-
+                    return value;
                 }
 
                 // Blank or whitespace-only names read back as null, not as an empty string.
@@ -93,7 +92,7 @@ namespace Common.EUSign.Helpers
             }
             set
             {
-                AppSettings.AddOrUpdateValue(_hardwareKey, JsonConvert.SerializeObject(value).ToString());
+                AppSettings.AddOrUpdateValue(_hardwareKey, JsonConvert.SerializeObject(value));
             }
         }
 
@@ -102,10 +101,7 @@ namespace Common.EUSign.Helpers
             get
             {
                 // Reads as false until a value has been written.
-                var value = AppSettings.GetValueOrDefault(_offlineModeKey, false);                
-
-                return value;
-
+                return AppSettings.GetValueOrDefault(_offlineModeKey, false);
             }
             set
             {
