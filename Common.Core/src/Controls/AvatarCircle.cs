@@ -44,9 +44,6 @@ namespace Common.Core.Controls
                 validateValue: null,
                 propertyChanged: AvatarSizeChanged);
 
-        /// <summary>
-        /// The handler casts the value to Command, so only Command instances can be assigned.
-        /// </summary>
         public static readonly BindableProperty TapCommandProperty =
             BindableProperty.Create(
                 propertyName: "TapCommand",
